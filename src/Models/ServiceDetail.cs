@@ -1,0 +1,11 @@
+using GaldeRix.Common.Resources;
+
+namespace GaldeRix.Models
+{
+    public class ServiceDetail
+    {
+        public int Id { get; set; }
+
+        public string HtmlContent { get; set; }
+    }
+}

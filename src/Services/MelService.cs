@@ -1,0 +1,293 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using GaldeRix.Common.Enums;
+using GaldeRix.Common.Exceptions;
+using GaldeRix.Common.SharedTypes;
+using Newtonsoft.Json;
+
+
+namespace GaldeRix.Services
+{
+    /// <summary>
+    /// Same operations as BienestarService, but against Constants.ApiUrl with relative URLs.
+    /// Failures surface as ServiceProviderException, and argument errors are thrown before any
+    /// request.
+    /// </summary>
+    public class MelService
+    {
+        #region Static Methods
+
+        /// <summary>
+        /// Get list of available specialties in MelHistorias service
+        /// </summary>
+        /// <returns></returns>
+        public async static Task<List<SpecialtyData>> GetMedicoEnLineaAvailableSpecialties()
+        {
+            try
+            {
+                var httpClient = GetHttpClient();
+                // Unlike the other service, no program id is added to this URL.
+                var url = String.Concat(Constants.ApiUrl, Constants.MelSpecialtyListServiceRelativeUrl);
+                var response = await httpClient.GetAsync(url);
+                if (response != null &&
+                    response.IsSuccessStatusCode)
+                {
+                    var content = await response.Content.ReadAsStringAsync();
+                    // An empty JSON array gives an empty list, and a null body gives null.
+                    List<SpecialtyData> result = JsonConvert.DeserializeObject<List<SpecialtyData>>(content);
+                    return result;
+
+                }
+                else
+                {
+                    // Any non-2xx status is turned into ServiceProviderException, so the status
+                    // code is not passed on.
+                    throw new ServiceProviderException();
+                }
+            }
+            catch(Exception)
+            {
+                throw;
+            }
+        }
+
+
+        /// <summary>
+        /// Gets the first available doctor for a specific specialty.
+        /// </summary>
+        /// <returns>The medico en linea available doctor.</returns>
+        /// <param name="specialtyId">Specialty identifier, obtained from GetMelSpecialties().</param>
+        /// <param name="userId">Current user identifier.</param>
+        /// <param name="exludedDoctorIds">List of doctors to exlude. Null not accepted.</param>
+        public async static Task<DoctorData> GetMedicoEnLineaAvailableDoctor(long specialtyId, long userId, List<long> exludedDoctorIds)
+        {
+            // Both ids must be positive. Zero or negative throws before any request is sent.
+            if (specialtyId <= 0)
+            {
+                throw new ArgumentOutOfRangeException();
+            }
+
+            if (userId <= 0)
+            {
+                throw new ArgumentOutOfRangeException();
+            }
+
+            try
+            {
+                var httpClient = GetHttpClient();
+                var url = String.Concat(Constants.ApiUrl,
+                    Constants.MelSpecialtyAvailableDoctorServiceTemplate.Replace("{idespecialidad}", specialtyId.ToString()));
+
+                // Null or empty exclusions add no filter. For example, ids 7 and 9 append
+                // "&NOidmedico=7,9" to a template that is expected to already contain a query.
+                if (exludedDoctorIds != null && exludedDoctorIds.Count > 0)
+                {
+                    var exludedDoctorIdsStr = String.Join(",", exludedDoctorIds.ToArray());
+                    url = url + "&NOidmedico=" + exludedDoctorIdsStr;
+                }
+
+                // User id 1 requests a test doctor. This parameter is appended after any exclusion
+                // filter.
+                if (userId == 1)
+                {
+                    url = url + Constants.MelSpecialtyAvailableTestDoctorServiceParameter;
+                }
+
+                var response = await httpClient.GetAsync(url);
+                if (response != null &&
+                    response.IsSuccessStatusCode)
+                {
+                    var content = await response.Content.ReadAsStringAsync();
+                    var result = JsonConvert.DeserializeObject<List<DoctorData>>(content);
+                    // Only the first doctor is used. An empty list returns null, meaning no doctor
+                    // is free.
+                    return result.FirstOrDefault();
+                }
+                else
+                {
+                    throw new ServiceProviderException();
+                }
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Rates the medico en linea call.
+        /// </summary>
+        /// <returns>The medico en linea call.</returns>
+        /// <param name="callId">Call identifier.</param>
+        /// <param name="rating">Rating.</param>
+        public async static Task RateMedicoEnLineaCall(long callId, short rating)
+        {
+            if (callId <= 0)
+            {
+                throw new ArgumentOutOfRangeException();
+            }
+            // The rating must be 1 to 5 inclusive. Values outside that range throw before the call
+            // is made.
+            if (rating <= 0 || rating > 5)
+            {
+                throw new ArgumentOutOfRangeException();
+            }
+            try
+            {
+                var httpClient = GetHttpClient();
+                var url = String.Concat(Constants.ApiUrl,
+                    Constants.MedicoEnLineaCallRateServiceTemplate
+                    .Replace("{idllamada}", callId.ToString())
+                    .Replace("{calificacion}",rating.ToString()));
+
+                // The call id and rating travel in the URL, so the POST body is empty.
+                var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
+                if (response != null &&
+                    response.IsSuccessStatusCode)
+                {
+                    // The body is read but ignored. Any success status means the rating was
+                    // accepted.
+                    var content = await response.Content.ReadAsStringAsync();
+                    return;
+
+                }
+                else
+                {
+                    throw new ServiceProviderException();
+                }
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Saves the medico en linea log.
+        /// </summary>
+        /// <returns>The medico en linea log.</returns>
+        /// <param name="userId">User identifier.</param>
+        /// <param name="appId">Application identifier.</param>
+        /// <param name="firstName">First name.</param>
+        /// <param name="lastName">Last name.</param>
+        /// <param name="identifier">Identifier.</param>
+        /// <param name="reason">Reason.</param>
+        /// <param name="specialtyId">Specialty identifier.</param>
+        /// <param name="logType">Log type.</param>
+        public async static Task SaveMedicoEnLineaLog(long userId, 
+            string appId,
+            string firstName,
+            string lastName,
+            string identifier,
+            string reason,
+            long specialtyId,
+            LogTypes logType)
+        {
+            if (userId <= 0)
+            {
+                throw new ArgumentOutOfRangeException();
+            }
+
+            if (specialtyId <= 0)
+            {
+                throw new ArgumentOutOfRangeException();
+            }
+
+            // Null, empty or whitespace-only required strings throw ArgumentNullException. The
+            // reason is optional and becomes an empty value when null.
+            if (String.IsNullOrWhiteSpace(appId))
+            {
+                throw new ArgumentNullException();
+            }
+
+            if (String.IsNullOrWhiteSpace(firstName))
+            {
+                throw new ArgumentNullException();
+            }
+
+            if (String.IsNullOrWhiteSpace(lastName))
+            {
+                throw new ArgumentNullException();
+            }
+
+            if (String.IsNullOrWhiteSpace(identifier))
+            {
+                throw new ArgumentNullException();
+            }
+
+            try
+            {
+                // Free-text values are URI-escaped so names with spaces or '&' stay inside their
+                // own query parameter. The log type is sent as its integer value.
+                var url = String.Concat(Constants.ApiUrl, 
+                    Constants.MedicoEnLineaLogServiceTemplate
+                    .Replace("{postkey}",
+                        Constants.MedicoEnLineaLogServiceKey)
+                    .Replace("{idclienteidprograma}",
+                        userId.ToString())
+                    .Replace("{idprograma}",
+                        Uri.EscapeDataString(appId))
+                    .Replace("{documento}",
+                        Uri.EscapeDataString(identifier))
+                    .Replace("{apellidocliente}",
+                         Uri.EscapeDataString(lastName))
+                    .Replace("{nombrecliente}",
+                         Uri.EscapeDataString(firstName))
+                    .Replace("{reason}",
+                         Uri.EscapeDataString(reason ?? String.Empty))
+                    .Replace("{idespecialidad}",
+                         specialtyId.ToString())
+                    .Replace("{idtipolog}",
+                        ((int)logType).ToString()));
+
+                var httpClient = GetHttpClient();
+                var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
+
+                if (response != null &&
+                    response.IsSuccessStatusCode)
+                {
+                    var content = await response.Content.ReadAsStringAsync();
+                    // Success must be confirmed in the body. A missing entry, a missing respuesta,
+                    // or any value other than 1 throws.
+                    var obj = JsonConvert.DeserializeObject<List<ServiceResponseData>>(content).FirstOrDefault();
+
+                    if (obj == null ||
+                        !obj.respuesta.HasValue ||
+                        obj.respuesta.Value != 1)
+                    {
+                        throw new ServiceProviderException();
+                    }
+                }
+                else
+                {
+                    throw new ServiceProviderException();
+                }
+            }
+            catch
+            {
+                throw;
+            }
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        /// <summary>
+        /// Returns a new client that asks for JSON responses.
+        /// </summary>
+        private static HttpClient GetHttpClient()
+        {
+            var httpClient = new HttpClient();
+            httpClient.DefaultRequestHeaders.
+            Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+            return httpClient;
+        }
+
+        #endregion
+    }
+}
