@@ -1,6 +1,5 @@
 using System;
 using GaldeRix.Common.Resources;
-using GaldeRix.Styles;
 using Xamarin.Forms;
 
 namespace GaldeRix.Models

@@ -1,4 +1,3 @@
-using GaldeRix.Styles;
 using GaldeRix.Common;
 using GaldeRix.Common.Enums;
 using GaldeRix.Common.Resources;

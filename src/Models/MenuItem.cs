@@ -1,6 +1,5 @@
 using GaldeRix.Common.Enums;
 using GaldeRix.Common.Resources;
-using GaldeRix.Views.Grid;
 
 namespace GaldeRix.Models
 {

@@ -9,6 +9,10 @@ namespace GaldeRix.Models
         Services,
         Notifications,
         Logout,
-        Login
+        Login,
+        Catalogs,
+        MyPets,
+        MyFamily,
+        MyCredential
     }
 }

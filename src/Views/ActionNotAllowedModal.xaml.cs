@@ -1,4 +1,3 @@
-using GaldeRix.Common.Entities;
 using GaldeRix.Common.Enums;
 using Xamarin.Essentials;
 using Xamarin.Forms;

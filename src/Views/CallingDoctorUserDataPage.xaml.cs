@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using GaldeRix.API.Dtos;
 using GaldeRix.Common.Helpers;
 using GaldeRix.Common.OpenTok;
 using GaldeRix.Common.Resources;

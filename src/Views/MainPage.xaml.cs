@@ -161,13 +161,11 @@ namespace GaldeRix.Views
                     {
                         page = new NavigationPage(new CallingDoctorUserDataPage());
                     }
-
-                    if (menuItem.Id == 100)
+                    else if (menuItem.Id == 100)
                     {
                         page = new NavigationPage(new CallingVetUserDataPage());
                     }
-
-                    if (menuItem.Id == 101)
+                    else if (menuItem.Id == 101)
                     {
                         page = new NavigationPage(new BienestarSelectServicePage());
                     }
@@ -175,6 +173,22 @@ namespace GaldeRix.Views
                     {
                         page = new NavigationPage(new ServicesPage(menuItem.Id));
                     }
+                    break;
+
+                case MenuItemType.Catalogs:
+                    page = new NavigationPage(new CatalogsPage());
+                    break;
+
+                case MenuItemType.MyPets:
+                    page = new NavigationPage(new MyPetsPage());
+                    break;
+
+                case MenuItemType.MyFamily:
+                    page = new NavigationPage(new MyFamilyPage());
+                    break;
+
+                case MenuItemType.MyCredential:
+                    page = new NavigationPage(new MyCredentialPage());
                     break;
 
                 case MenuItemType.Notifications:

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using GaldeRix.Common.CrossCuttingConcerns.Sessions.Interfaces;
 using GaldeRix.Common.Enums;
 using GaldeRix.Common.Exceptions;
 using GaldeRix.Common.Helpers;
@@ -94,6 +93,16 @@ namespace GaldeRix.Views
                     MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Services, ParentId = MenuItemType.Services, Id = 2, Title = TextResources.ButtonLabel_Emergencias, IsSecondary = true, ActionType = ActionTypes.Services_Emergencias });
                 }
 
+                MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Catalogs, Title = TextResources.MenuItemLabel_MedicalCatalog, IsPrimary = true });
+                if (SessionHelper.CanTakeAction(ActionTypes.Services_VeterinarioEnLinea))
+                {
+                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.MyPets, Title = TextResources.MenuItemLabel_MyPets, IsPrimary = true });
+                }
+                if (SessionHelper.UserCanAssignRelatives())
+                {
+                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.MyFamily, Title = TextResources.ButtonLabel_Familiares, IsPrimary = true });
+                }
+                MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.MyCredential, Title = TextResources.ButtonLabel_MyCredential, IsPrimary = true });
                 MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Notifications, Title = TextResources.MenuItemLabel_Notifications, IsPrimary = true, ActionType = ActionTypes.Notifications });
                 MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Logout, Title = TextResources.MenuItemLabel_Logout, IsPrimary = true, ActionType = ActionTypes.Logout });
 

@@ -6,6 +6,7 @@ using GaldeRix.Models;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using MenuItem = GaldeRix.Models.MenuItem;
 
 namespace GaldeRix.Views
 {

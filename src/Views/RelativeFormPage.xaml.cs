@@ -6,7 +6,6 @@ using GaldeRix.ViewModels;
 using GaldeRix.Models;
 using GaldeRix.Common.Resources;
 using GaldeRix.Common.Helpers;
-using GaldeRix.Common.Models.GetData;
 using Acr.UserDialogs;
 using Plugin.Connectivity;
 using GaldeRix.Services;

@@ -1,6 +1,4 @@
-using GaldeRix.Common.Config;
 using GaldeRix.Common.Resources;
-using GaldeRix.Helpers;
 using GaldeRix.Services;
 using System;
 using Xamarin.Forms;

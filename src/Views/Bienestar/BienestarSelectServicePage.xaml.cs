@@ -1,7 +1,6 @@
 using GaldeRix.ViewModels;
 using GaldeRix.Common.Enums;
 using System;
-using GaldeRix.Common.Events;
 using GaldeRix.Common;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -42,6 +42,12 @@ namespace GaldeRix.Views.Bienestar
             // The command discards the task from the async void handler, so any failure in
             // GoToHomePage is not caught here.
             imgTitleIcon.GestureRecognizers.Add(new TapGestureRecognizer() { Command = new Command(() => { GoToHomePage(); }) });
+            btnCaller.Text = TextResources.ButtonLabel_Call.ToUpper();
+        }
+
+        private async void btnCaller_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new BienestarUserDataPage());
         }
 
         private async void GoToHomePage()

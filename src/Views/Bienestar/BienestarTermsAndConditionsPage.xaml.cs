@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using GaldeRix.Common.Helpers;
 using GaldeRix.Common.Resources;
-using GaldeRix.Flow;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using GaldeRix.Models.VEL;
 using GaldeRix.Common;
 using GaldeRix.Common.Resources;
 using System.Runtime.CompilerServices;

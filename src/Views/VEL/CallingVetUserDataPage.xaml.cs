@@ -142,7 +142,7 @@ namespace GaldeRix.Views.VEL
 
 					// Reload the session so SessionHelper.LoginData reflects the saved values on
 					// the next screens.
-					await SessionHelper.RefreshLoginData(forceRefresh: true);
+					await SessionHelper.RefreshLoginData(force: true);
 				}
 				catch
 				{
