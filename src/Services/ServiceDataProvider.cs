@@ -37,7 +37,7 @@ namespace GaldeRix.Services
                 var httpClient = GetHttpClient();
 
                 // Create url for our service call
-                var url = "http://api.emergencyapp.example" + "/soswsdeploy/login.aspx?apellido={apellido}&documento={documento}";
+                var url = Constants.EmergencyAppUrl + "/soswsdeploy/login.aspx?apellido={apellido}&documento={documento}";
 
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{apellido}", Uri.EscapeDataString(lastName)).Replace("{documento}", Uri.EscapeDataString(identifier));
@@ -113,7 +113,7 @@ namespace GaldeRix.Services
                 var httpClient = GetHttpClient();
 
                 // Create url (base address) for our service call
-                var url = "http://api.emergencyapp.example" + "/soswsdeploy/menu.aspx";
+                var url = Constants.EmergencyAppUrl + "/soswsdeploy/menu.aspx";
 
                 var response = await httpClient.GetAsync(url);
 
@@ -156,7 +156,7 @@ namespace GaldeRix.Services
                 var httpClient = GetHttpClient();
 
                 // Create url for our service call
-                var url = "http://api.emergencyapp.example" + "/soswsdeploy/submenu.aspx?idmenu={idmenu}";
+                var url = Constants.EmergencyAppUrl + "/soswsdeploy/submenu.aspx?idmenu={idmenu}";
 
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{idmenu}", catalogTypeId.ToString());
@@ -206,7 +206,7 @@ namespace GaldeRix.Services
                 var httpClient = GetHttpClient();
 
                 // Create url for our service call
-                var url = "http://api.emergencyapp.example" + "/soswsdeploy/submenutexto.aspx?idsecciontexto={idsecciontexto}";
+                var url = Constants.EmergencyAppUrl + "/soswsdeploy/submenutexto.aspx?idsecciontexto={idsecciontexto}";
 
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{idsecciontexto}", serviceTypeId.ToString());
@@ -261,7 +261,7 @@ namespace GaldeRix.Services
                 var httpClient = GetHttpClient();
 
                 // Create url for our service call
-                var url = "http://api.emergencyapp.example" + "/soswsdeploy/detallemenu.aspx";
+                var url = Constants.EmergencyAppUrl + "/soswsdeploy/detallemenu.aspx";
 
                 // Assign 'url' params with the apropriate values
                 if (catalogTypeId.HasValue)
@@ -320,7 +320,7 @@ namespace GaldeRix.Services
                 var httpClient = GetHttpClient();
 
                 // Create url for our service call
-                var url = "http://api.emergencyapp.example" + "/soswsdeploy/detalletexto.aspx?idsubmenutexto={idsubmenutexto}";
+                var url = Constants.EmergencyAppUrl + "/soswsdeploy/detalletexto.aspx?idsubmenutexto={idsubmenutexto}";
 
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{idsubmenutexto}", serviceId.ToString());
@@ -368,7 +368,7 @@ namespace GaldeRix.Services
             var httpClient = GetHttpClient();
 
             // Create url for our service call
-            var url = "http://api.emergencyapp.example" + "/soswsdeploy/filtros.aspx";
+            var url = Constants.EmergencyAppUrl + "/soswsdeploy/filtros.aspx";
 
             // Assign 'url' params with the apropriate values
             if (catalogTypeId.HasValue)
@@ -419,7 +419,7 @@ namespace GaldeRix.Services
                 var httpClient = GetHttpClient();
 
                 // Create url for our service call
-                var url = "http://api.emergencyapp.example" + "/soswsdeploy/wsservicios.aspx?funcion=activarservicio&postkey={postkey}&idcliente={idcliente}&idmoduloactivar={idmoduloactivar}";
+                var url = Constants.EmergencyAppUrl + "/soswsdeploy/wsservicios.aspx?funcion=activarservicio&postkey={postkey}&idcliente={idcliente}&idmoduloactivar={idmoduloactivar}";
 
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idcliente}", userId.ToString()).Replace("{idmoduloactivar}", serviceId.ToString());
@@ -465,7 +465,7 @@ namespace GaldeRix.Services
             var httpClient = GetHttpClient();
 
             // Create url for our service call
-            var url = "http://api.emergencyapp.example" + "/soswsdeploy/wsservicios.aspx?funcion=consultafamiliares&postkey={postkey}&idcliente={idcliente}";
+            var url = Constants.EmergencyAppUrl + "/soswsdeploy/wsservicios.aspx?funcion=consultafamiliares&postkey={postkey}&idcliente={idcliente}";
 
             // Assign 'url' params with the apropriate values
             url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idcliente}", userId.ToString());
@@ -521,7 +521,7 @@ namespace GaldeRix.Services
                 var httpClient = GetHttpClient();
 
                 // Create url for our service call
-                var url = "http://api.emergencyapp.example" + "/soswsdeploy/wsservicios.aspx?funcion=insertafamiliares&postkey={postkey}&idclientepadre={idclientepadre}&apellidofam={apellidofam}&nombrefam={nombrefam}&documentofam={documentofam}";
+                var url = Constants.EmergencyAppUrl + "/soswsdeploy/wsservicios.aspx?funcion=insertafamiliares&postkey={postkey}&idclientepadre={idclientepadre}&apellidofam={apellidofam}&nombrefam={nombrefam}&documentofam={documentofam}";
 
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idclientepadre}", parentUserId.ToString())
@@ -585,7 +585,7 @@ namespace GaldeRix.Services
                 var httpClient = GetHttpClient();
 
                 // Create url for our service call
-                var url = "http://api.emergencyapp.example" + "/soswsdeploy/wsservicios.aspx?funcion=actualizafamiliares&postkey={postkey}&idcliente={idcliente}&apellidofam={apellidofam}&nombrefam={nombrefam}&documentofam={documentofam}";
+                var url = Constants.EmergencyAppUrl + "/soswsdeploy/wsservicios.aspx?funcion=actualizafamiliares&postkey={postkey}&idcliente={idcliente}&apellidofam={apellidofam}&nombrefam={nombrefam}&documentofam={documentofam}";
 
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idcliente}", relativeUserId.ToString())
@@ -634,7 +634,7 @@ namespace GaldeRix.Services
                 var httpClient = GetHttpClient();
 
                 // Create url for our service call
-                var url = "http://api.emergencyapp.example" + "/soswsdeploy/wsservicios.aspx?funcion=eliminafamiliares&postkey={postkey}&idcliente={idcliente}";
+                var url = Constants.EmergencyAppUrl + "/soswsdeploy/wsservicios.aspx?funcion=eliminafamiliares&postkey={postkey}&idcliente={idcliente}";
 
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idcliente}", relativeUserId.ToString());
@@ -682,7 +682,7 @@ namespace GaldeRix.Services
                 var httpClient = GetHttpClient();
 
                 // Create url for our service call
-                var url = "http://api.emergencyapp.example" + "/soswsdeploy/wsservicios.aspx?postkey={postkey}&funcion=aceptoterminos&idcliente={idcliente}";
+                var url = Constants.EmergencyAppUrl + "/soswsdeploy/wsservicios.aspx?postkey={postkey}&funcion=aceptoterminos&idcliente={idcliente}";
 
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idcliente}", userId.ToString());
@@ -734,7 +734,7 @@ namespace GaldeRix.Services
                 var httpClient = GetHttpClient();
 
                 // Create url for our service call
-                var url = "http://api.emergencyapp.example" + "/soswsdeploy/wsservicios.aspx?funcion=actualizadatos&postkey={postkey}&idcliente={idcliente}&email={email}&telefono={telefono}&genero={genero}&fechanac={fechanac}";
+                var url = Constants.EmergencyAppUrl + "/soswsdeploy/wsservicios.aspx?funcion=actualizadatos&postkey={postkey}&idcliente={idcliente}&email={email}&telefono={telefono}&genero={genero}&fechanac={fechanac}";
 
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idcliente}", userId.ToString())

@@ -20,7 +20,7 @@ namespace GaldeRix.Services
             try
             {
                 var httpClient = GetHttpClient();
-                var url = string.Format("https://vetcalls.example/adm/wsservicios.aspx?funcion=listadoespecialidades");
+                var url = string.Format(Constants.VetCallsUrl + "/wsservicios.aspx?funcion=listadoespecialidades");
 
                 //Create the request
                 var httpResponseMessage = await httpClient.GetAsync(url);
@@ -60,7 +60,7 @@ namespace GaldeRix.Services
             try
             {
                 var httpClient = GetHttpClient();
-                var url = ("https://vetcalls.example/adm" + "/wsservicios.aspx?funcion=medicodisponible&idespecialidad={idespecialidad}")
+                var url = (Constants.VetCallsUrl + "/wsservicios.aspx?funcion=medicodisponible&idespecialidad={idespecialidad}")
                     .Replace("{idespecialidad}", specialtyId.ToString());
 
                 if (exludedDoctorIds != null && exludedDoctorIds.Count > 0)
@@ -111,7 +111,7 @@ namespace GaldeRix.Services
             try
             {
                 var httpClient = GetHttpClient();
-                var url = ("https://vetcalls.example/adm" + "/wsservicios.aspx?funcion=calificarllamada&idllamada={idllamada}&calificacion={calificacion}")
+                var url = (Constants.VetCallsUrl + "/wsservicios.aspx?funcion=calificarllamada&idllamada={idllamada}&calificacion={calificacion}")
                     .Replace("{idllamada}", callId.ToString())
                     .Replace("{calificacion}", rating.ToString());
 
@@ -139,7 +139,7 @@ namespace GaldeRix.Services
             try
             {
                 var httpClient = GetHttpClient();
-                var url = ("http://mobileapps.petdata.example" + "/soswsdeploy/wsservicios.aspx?postkey={postkey}&funcion=consultatipomascota")
+                var url = (Constants.PetDataUrl + "/soswsdeploy/wsservicios.aspx?postkey={postkey}&funcion=consultatipomascota")
                     .Replace("{postkey}", "POSTKEY_PLACEHOLDER");
 
                 //Create the request
@@ -171,7 +171,7 @@ namespace GaldeRix.Services
             try
             {
                 var httpClient = GetHttpClient();
-                var url = ("http://mobileapps.petdata.example" + "/soswsdeploy/wsservicios.aspx?postkey={postkey}&funcion=consultamascotas&idcliente={idcliente}")
+                var url = (Constants.PetDataUrl + "/soswsdeploy/wsservicios.aspx?postkey={postkey}&funcion=consultamascotas&idcliente={idcliente}")
                     .Replace("{postkey}", "POSTKEY_PLACEHOLDER")
                     .Replace("{idcliente}", userId.ToString());
 
@@ -232,7 +232,7 @@ namespace GaldeRix.Services
             {
                 var httpClient = GetHttpClient();
                 var url = (
-                          "http://mobileapps.petdata.example" + "/soswsdeploy/wsservicios.aspx?postkey={postkey}" +
+                          Constants.PetDataUrl + "/soswsdeploy/wsservicios.aspx?postkey={postkey}" +
                           "&funcion=actualizamascotas&idmascota={idmascota}&nombremasc={nombremasc}&raza={raza}&fechanacmasc={fechanacmasc}&generomasc={generomasc}&idtipomascota={idtipomascota}"
                     )
                     .Replace("{postkey}", "POSTKEY_PLACEHOLDER")
@@ -305,7 +305,7 @@ namespace GaldeRix.Services
             {
                 var httpClient = GetHttpClient();
                 var url = (
-                          "http://mobileapps.petdata.example" + "/soswsdeploy/wsservicios.aspx?postkey={postkey}" +
+                          Constants.PetDataUrl + "/soswsdeploy/wsservicios.aspx?postkey={postkey}" +
                           "&funcion=insertamascotas&nombremasc={nombremasc}&raza={raza}&fechanacmasc={fechanacmasc}&generomasc={generomasc}&idcliente={idcliente}&idtipomascota={idtipomascota}"
                     )
                     .Replace("{postkey}", "POSTKEY_PLACEHOLDER")
@@ -353,7 +353,7 @@ namespace GaldeRix.Services
             {
                 var httpClient = GetHttpClient();
                 var url = (
-                          "http://mobileapps.petdata.example" + "/soswsdeploy/wsservicios.aspx?postkey={postkey}" +
+                          Constants.PetDataUrl + "/soswsdeploy/wsservicios.aspx?postkey={postkey}" +
                           "&funcion=eliminamascotas&idmascota={idmascota}"
                     )
                     .Replace("{postkey}", "POSTKEY_PLACEHOLDER")
@@ -428,7 +428,7 @@ namespace GaldeRix.Services
             {
                 var httpClient = GetHttpClient();
                 var url = (
-                        "https://vetcalls.example/adm" + "/wsservicios.aspx?postkey={postkey}" +
+                        Constants.VetCallsUrl + "/wsservicios.aspx?postkey={postkey}" +
                         "&funcion=altalog&idclienteidprograma={idclienteidprograma}&idprograma={idprograma}&documento={documento}&apellidocliente={apellidocliente}&nombrecliente={nombrecliente}&reason={reason}&idespecialidad={idespecialidad}&idtipolog={idtipolog}"
                     )
                     .Replace("{postkey}", "POSTKEY_PLACEHOLDER")

@@ -14,7 +14,7 @@ namespace GaldeRix.Services
             try
             {
                 var httpClient = GetHttpClient();
-                var url = "http://webrtcserver.example/webrtc/createsession";
+                var url = Constants.WebRTCSessionUrl;
 
                 //Create the request
                 var httpResponseMessage = await httpClient.GetAsync(url);

@@ -166,7 +166,7 @@ namespace GaldeRix.Views
                 // ringing another doctor.
                 if (!AbortedCall)
                 {
-                    HubConnection = new HubConnection("https://calling-doctor.example/signalr", queryString);
+                    HubConnection = new HubConnection(Constants.CallingDoctorHubUrl, queryString);
                     ChatHubProxy = HubConnection.CreateHubProxy("LlamandoAlDoctorHub");
                     // Wait() blocks until the connection is open. A failed start surfaces here as
                     // an exception and goes to the catch below.

@@ -158,7 +158,7 @@ namespace GaldeRix.Views.Bienestar
                 // has already left.
                 if (!AbortedCall)
                 {
-                    HubConnection = new HubConnection("https://llamandoaldoctor.example/signalr", queryParams);
+                    HubConnection = new HubConnection(Constants.BienestarHubUrl, queryParams);
                     ChatHubProxy = HubConnection.CreateHubProxy("LlamandoAlDoctorHub");
                     // Start() is blocked on synchronously here, so the calling thread (the UI
                     // thread when reached from OnAppearing) waits until the hub connects or the

@@ -212,7 +212,7 @@ namespace GaldeRix.Views.VEL
                 {
                     // A new connection is made on every attempt. The one from the previous attempt
                     // is not stopped here.
-                    HubConnection = new HubConnection("https://vet-calls.example/signalr", queryString);
+                    HubConnection = new HubConnection(Constants.VetCallsHubUrl, queryString);
                     ChatHubProxy = HubConnection.CreateHubProxy("VeterinarioHub");
 
                     // This blocks until the connection starts. Handlers are registered only after
