@@ -120,6 +120,7 @@ namespace GaldeRix.Views
 
         public void GoToTermsAndConditions()
         {
+            HideMenu();
             Detail = new NavigationPage(new TermsAndConditionsPage());
         }
 

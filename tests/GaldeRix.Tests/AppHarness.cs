@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -73,7 +74,100 @@ namespace GaldeRix.Tests
             return transcript.Substring(start, (end < 0 ? transcript.Length : end) - start);
         }
 
-        static Process Start(string dll, string arguments)
+        /// <summary>
+        /// Starts the head for typing one command at a time (steps that depend on what the screen
+        /// shows, or on the server changing mid-session). env: NAME=VALUE pairs for the app, e.g.
+        /// GALDERIX_SERVER=... or GALDERIX_STORE_VERSION=9.9.
+        /// </summary>
+        public Session Open(string notificationId = null, params string[] env)
+            => new Session(Start(Path.Combine(Root, "GaldeRix.Console", "bin", Configuration, "net10.0", "GaldeRix.Console.dll"), notificationId ?? string.Empty, env));
+
+        /// <summary>
+        /// A server stand-in of a test's own at url (e.g. restarted mid-session with another seed),
+        /// from the default seed changed by editSeed (null: unchanged); returns once it listens.
+        /// </summary>
+        public static Process StartServer(string url, Func<string, string> editSeed = null)
+        {
+            string dir = Path.Combine(Root, "stubs", "Server", "bin", Configuration, "net10.0");
+            string seed = Path.Combine(dir, "seed.json");
+            if (editSeed != null)
+            {
+                string edited = editSeed(File.ReadAllText(seed));
+                File.WriteAllText(seed = Path.GetTempFileName(), edited);
+            }
+            var started = new ManualResetEventSlim();
+            Process server = Start(Path.Combine(dir, "GaldeRix.Server.dll"), "--urls " + url, "GALDERIX_SEED=" + seed);
+            server.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("START")) started.Set(); };
+            server.BeginOutputReadLine();
+            bool up = started.Wait(30_000);
+            if (editSeed != null)
+                File.Delete(seed);
+            Assert.True(up, "server did not start at " + url);
+            return server;
+        }
+
+        /// <summary>A free address on 127.0.0.1 for a server of a test's own.</summary>
+        public static string FreeUrl()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return "http://127.0.0.1:" + port;
+        }
+
+        /// <summary>An app run typed one command at a time; Do returns the screen the command led to.</summary>
+        public sealed class Session : IDisposable
+        {
+            readonly Process app;
+            readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+
+            internal Session(Process app)
+            {
+                this.app = app;
+                app.OutputDataReceived += (s, e) => { if (e.Data == null) lines.CompleteAdding(); else lines.Add(e.Data); };
+                app.BeginOutputReadLine();
+                First = Screen();
+            }
+
+            /// <summary>The screen printed at launch.</summary>
+            public string First { get; }
+
+            public string Do(string command)
+            {
+                app.StandardInput.WriteLine(command);
+                app.StandardInput.Flush();
+                return Screen();
+            }
+
+            string Screen()
+            {
+                var text = new StringBuilder();
+                while (lines.TryTake(out string line, 120_000))
+                {
+                    text.AppendLine(line);
+                    if (line == "== end ==")
+                        return text.ToString();
+                }
+                throw new TimeoutException("no screen from the app:\n" + text);
+            }
+
+            public void Dispose()
+            {
+                try
+                {
+                    app.StandardInput.WriteLine("quit");
+                    app.StandardInput.Close();
+                }
+                catch (IOException)
+                {
+                }
+                if (!app.WaitForExit(30_000))
+                    app.Kill(true);
+            }
+        }
+
+        static Process Start(string dll, string arguments, params string[] env)
         {
             var info = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + arguments)
             {
@@ -83,6 +177,8 @@ namespace GaldeRix.Tests
                 UseShellExecute = false
             };
             info.Environment["GALDERIX_SERVER"] = Environment.GetEnvironmentVariable("GALDERIX_SERVER");
+            foreach (string pair in env)
+                info.Environment[pair.Substring(0, pair.IndexOf('='))] = pair.Substring(pair.IndexOf('=') + 1);
             return Process.Start(info);
         }
 
