@@ -24,6 +24,19 @@ namespace GaldeRix.Common.Logging
             }
         }
 
+        public static async void SaveBienestarLog(long userId, string appId, string firstName, string lastName, string identifier,
+            string reason, long specialtyId, LogTypes logType)
+        {
+            try
+            {
+                await BienestarService.SaveMedicoEnLineaLog(userId, appId, firstName, lastName,
+                    identifier, reason, specialtyId, logType);
+            }
+            catch
+            {
+            }
+        }
+
         public static async void SaveVeterinarioEnLineaLog(long userId, string appId, string firstName, string lastName, string identifier,
             string reason, long specialtyId, LogTypes logType)
         {

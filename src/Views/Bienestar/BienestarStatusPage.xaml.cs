@@ -124,7 +124,7 @@ namespace GaldeRix.Views.Bienestar
                 {
                     activityIndicator.IsRunning = false;
                     await Application.Current.MainPage.DisplayAlert(TextResources.AlertTitle_Message.ToUpper(), TextResources.StatusMessage_LlamandoAlDoctor_NoDoctorsAvailable, TextResources.AlertButton_Ok.ToUpper());
-                    LogManager.SaveMedicoEnLineaLog(SessionHelper.LoginData.idcliente, "7", SessionHelper.LoginData.nombre, SessionHelper.LoginData.apellido, SessionHelper.LoginData.documento, string.IsNullOrWhiteSpace(ReasonForConsultation) ? "-" : ReasonForConsultation, SpecialtyId, LogTypes.MEDICO_NO_DISPONIBLE);
+                    LogManager.SaveBienestarLog(SessionHelper.LoginData.idcliente, "7", SessionHelper.LoginData.nombre, SessionHelper.LoginData.apellido, SessionHelper.LoginData.documento, string.IsNullOrWhiteSpace(ReasonForConsultation) ? "-" : ReasonForConsultation, SpecialtyId, LogTypes.MEDICO_NO_DISPONIBLE);
                     await Navigation.PopAsync();
                     return;
                 }
