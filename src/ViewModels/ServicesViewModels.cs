@@ -16,10 +16,7 @@ namespace GaldeRix.ViewModels
     {
         public ServicesViewModel(ServiceTypes serviceType)
         {
-            ServiceType = serviceType;
         }
-
-        public ServiceTypes ServiceType { get; }
 
         public List<ServiceItem> ServiceItems { get; private set; } = new List<ServiceItem>();
 
