@@ -124,7 +124,7 @@ namespace GaldeRix.Views
                         Application.Current.Properties["ShowUnreadNotificationsAlert"] = true;
 
 
-                    // The menu is loaded even for members who are sent to terms acceptance next.
+                    // The menu is loaded here; GoToTermsAndConditions hides it again for members sent to the terms.
                     await RootPage.LoadMenuItems();
 
                     //Users who have not accepted the terms

@@ -6,7 +6,7 @@
 // HubConnection appends "/signalr" to the url it is given, so a url ending in /signalr makes the
 // client request /{host}/signalr/signalr/negotiate etc.; both that and /{host}/signalr/... are served.
 // The doctor or vet called answers as the seed says: confirm (confirmCall with a new call id, kept
-// for rating), decline (declineCall), fail (connectionFailure) or none (silence).
+// for rating on the backend of the hub that issued it), decline (declineCall), fail (connectionFailure) or none (silence).
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Text.Json;

@@ -453,7 +453,7 @@ namespace GaldeRix.Server
                 {
                     var id = q.Long("idllamada");
                     var rating = q.Int("calificacion");
-                    var call = _store.Calls.FirstOrDefault(c => c.IdLlamada == id);
+                    var call = _store.Calls.FirstOrDefault(c => c.IdLlamada == id && c.HubHost == h.hubHost);
                     if (call == null) return Reply.Refused("llamada inexistente", 404);
                     if (rating is null or < 1 or > 5) return Reply.Refused("calificación inválida", 400);
                     var previous = call.Calificacion;

@@ -1,6 +1,9 @@
+using GaldeRix.Common.Exceptions;
+using GaldeRix.Services;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace GaldeRix.Tests
@@ -125,7 +128,7 @@ namespace GaldeRix.Tests
         }
 
         [Fact]
-        public void WellnessServiceDetailCallsAProfessional()
+        public async Task WellnessServiceDetailCallsAProfessional()
         {
             int mark = app.ServerLog.Length;
             string t = app.Run("type tbxLastName perez\ntype tbxIdentifier 45111222\ntap btnLogin\ntap 4\nselect servicesListView 1\n"
@@ -144,7 +147,9 @@ namespace GaldeRix.Tests
             Assert.Contains("== BienestarRoomPage", AppHarness.ScreenAfter(t, "wait 4"));
             string call = Logged(mark, @"llamandoaldoctor\.example LlamandoAlDoctorHub\.confirmCall idllamada=(\d+) idmedico=201 idcliente=1003").Groups[1].Value;
             Assert.Contains("¡Gracias por calificar la atención recibida!", AppHarness.ScreenAfter(t, "tap btnRating3"));
-            Logged(mark, "calificarllamada idllamada=" + call + " calificacion=3: rated call " + call + " \\(doctor 201 on llamandoaldoctor.example\\)");
+            Logged(mark, "llamandoaldoctor\\.example calificarllamada idllamada=" + call + " calificacion=3: rated call " + call + " ");
+            // The wellness call id was issued by the wellness hub, so the doctor backend refuses it.
+            await Assert.ThrowsAsync<ServiceProviderException>(() => MelService.RateMedicoEnLineaCall(long.Parse(call), 3));
         }
     }
 }

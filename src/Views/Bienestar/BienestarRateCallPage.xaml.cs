@@ -54,7 +54,7 @@ namespace GaldeRix.Views.Bienestar
                 // always 1 to 5. A non-string parameter reaches Parse as null and throws into the
                 // catch.
                 var rate = Int16.Parse((btn.CommandParameter as string));
-                await MelService.RateMedicoEnLineaCall(CallId, rate);
+                await BienestarService.RateMedicoEnLineaCall(CallId, rate);
                 // Runs only after the rating call returns without throwing, so the thank-you
                 // message never shows for a failed send.
                 await Application.Current.MainPage.DisplayAlert(
