@@ -5,10 +5,7 @@ namespace Acr.UserDialogs
 {
     public enum MaskType
     {
-        None,
-        Clear,
         Black,
-        Gradient
     }
 
     public class UserDialogs

@@ -21,7 +21,6 @@ public class HubClient
     public string Id { get; init; }
     public string Token { get; init; }
     public CallHost Host { get; init; }
-    public string UserId { get; init; }
     public Channel<string> Outbox { get; } = Channel.CreateUnbounded<string>();
     public ConcurrentDictionary<long, CancellationTokenSource> Pending { get; } = new();
     public volatile bool Closed;
@@ -61,7 +60,7 @@ public class HubServer
         var command = segments[^1];
         var prefix = $"{ctx.Request.Method} {host} signalr/{command}";
         HubClient client = null;
-        if (command != "negotiate" && command != "ping")
+        if (command != "negotiate")
         {
             client = q["connectionToken"] is { } token && _clients.TryGetValue(token, out var c) ? c : null;
             if (client == null)
@@ -76,9 +75,6 @@ public class HubServer
         {
             case "negotiate":
                 await Negotiate(ctx, callHost, q, prefix);
-                break;
-            case "ping":
-                await Write(ctx, 200, new { Response = "pong" }, $"{prefix}: pong");
                 break;
             case "connect":
             case "reconnect":
@@ -145,7 +141,6 @@ public class HubServer
             Id = id,
             Token = $"{n}:{Guid.NewGuid():N}",
             Host = callHost,
-            UserId = q["userId"]
         };
         _clients[client.Token] = client;
         var protocol = string.IsNullOrWhiteSpace(q["clientProtocol"]) ? "1.5" : q["clientProtocol"];
@@ -365,8 +360,6 @@ public class HubServer
     {
         var doctorId = ParseId(args.FirstOrDefault());
         name += $" idmedico={args.FirstOrDefault()} conn={client.Number}";
-        lock (_store.Lock)
-            _store.Aborts.Add(new AbortRecord(client.Host.hubHost, doctorId, ParseId(client.UserId), DateTime.UtcNow));
         var cancelled = client.Pending.TryRemove(doctorId, out var cts);
         cts?.Cancel();
         return (null, $"{name}: aborted call to {doctorId}" + (cancelled ? ", pending answer cancelled" : ", no answer pending"));

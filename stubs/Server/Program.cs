@@ -99,13 +99,12 @@ namespace GaldeRix.Server
         public int? Int(string key) => int.TryParse(this[key], NumberStyles.Integer, CultureInfo.InvariantCulture, out var v) ? v : null;
 
         /// <summary>" k=v k2=v2" for the log, without postkey and funcion; values with spaces quoted.</summary>
-        public string Describe(params string[] skip)
+        public string Describe()
         {
             var sb = new StringBuilder();
             foreach (var (k, v) in Pairs)
             {
-                if (k.Equals("postkey", StringComparison.OrdinalIgnoreCase) || k.Equals("funcion", StringComparison.OrdinalIgnoreCase) ||
-                    skip.Contains(k, StringComparer.OrdinalIgnoreCase))
+                if (k.Equals("postkey", StringComparison.OrdinalIgnoreCase) || k.Equals("funcion", StringComparison.OrdinalIgnoreCase))
                     continue;
                 sb.Append(' ').Append(k).Append('=').Append(Fmt(v));
             }
@@ -332,17 +331,6 @@ namespace GaldeRix.Server
                     m.genero = genero;
                     m.fechanac = fechanac;
                     return Reply.Respuesta(1, "datos actualizados", $"updated member {m.idcliente}");
-                }
-                case "activarservicio":
-                {
-                    var m = _store.Member(q.Long("idcliente") ?? 0);
-                    if (m == null) return Reply.Refused("cliente inexistente");
-                    var service = q.Int("idmoduloactivar");
-                    if (service is null or <= 0) return Reply.Refused("servicio inválido");
-                    if (m.servicios.Contains(service.Value))
-                        return Reply.Respuesta(1, "servicio ya activo", $"service {service} already active for {m.idcliente}");
-                    m.servicios.Add(service.Value);
-                    return Reply.Respuesta(1, "servicio activado", $"service {service} activated for {m.idcliente}");
                 }
                 default:
                     return Reply.Refused("función desconocida", 400);

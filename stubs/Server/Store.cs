@@ -130,15 +130,12 @@ public record CallRecord(long IdLlamada, string HubHost, long IdMedico, long IdC
 
 public record LogRecord(string Host, long IdCliente, long IdEspecialidad, int IdTipoLog, string Reason, DateTime At);
 
-public record AbortRecord(string HubHost, long IdMedico, long IdCliente, DateTime At);
-
 public class Store
 {
     public readonly object Lock = new();
     public Seed Data { get; }
     public List<CallRecord> Calls { get; } = new();
     public List<LogRecord> Logs { get; } = new();
-    public List<AbortRecord> Aborts { get; } = new();
     private long _nextCallId;
 
     private Store(Seed seed)

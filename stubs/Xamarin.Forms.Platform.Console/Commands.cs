@@ -10,13 +10,13 @@ namespace Xamarin.Forms.Platform.Console
     public static partial class Phone
     {
         public const string Help =
-@"show | menu                     screen again | the side menu, when the app shows it
-type NAME TEXT                  text of an Entry or Editor (TEXT may be quoted; none clears it)
-tap NAME                        a Button, toolbar item, or a view with a tap gesture
-toggle NAME | pick NAME N|TEXT | date NAME dd/MM/yyyy
-select NAME N                   row N (from 1) of a ListView or CollectionView (the menu's too)
+@"show | menu                     screen again | the side menu
+type NAME TEXT                  text of an Entry or Editor
+tap NAME                        a Button, or a view with a tap gesture (title icon, bell, home tiles)
+toggle NAME | pick NAME N | date NAME dd/MM/yyyy
+select NAME N                   row N of a ListView or CollectionView (the menu's too)
 back                            the phone's back button
-accept [N|TEXT] | cancel        a button of the alert on top
+accept | cancel                 a button of the alert on top
 network on|off | store VERSION  the phone's connection | the version the store lists
 push IDS TITLE | TEXT           a push arrives (IDS: member ids, comma-separated, or *)
 open ID | restart               tap notification ID | close and reopen the app (memory kept)
@@ -72,7 +72,7 @@ NAME is an element's x:Name or the [n] printed beside it.";
             if (Closed)
                 Say("the app is closed: open ID or restart");
             else if (verb == "accept" || verb == "cancel")
-                Answer(verb == "accept", rest);
+                Answer(verb == "accept");
             else if (verb == "back")
                 Back();
             else if (dialogs.Count > 0 && new[] { "menu", "type", "tap", "toggle", "pick", "date", "select" }.Contains(verb))
@@ -112,7 +112,7 @@ NAME is an element's x:Name or the [n] printed beside it.";
                 item = ScreenReader.Read(menu).Find(name);
             if (item == null)
                 Say("no element '" + name + "' on this screen");
-            else if (item.Element is VisualElement visual && !visual.IsEnabled || item.Element is MenuItem menuItem && !menuItem.IsEnabled)
+            else if (item.Element is VisualElement visual && !visual.IsEnabled)
                 Say(item + " is disabled");
             else
                 action(item, argument);
@@ -126,8 +126,6 @@ NAME is an element's x:Name or the [n] printed beside it.";
                 text = text.Substring(1, text.Length - 2);
             if (!(item.Element is InputView input))
                 Wrong(item, "type into");
-            else if (input.IsReadOnly)
-                Say(item + " is read-only");
             else
             {
                 input.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
@@ -140,13 +138,10 @@ NAME is an element's x:Name or the [n] printed beside it.";
         {
             switch (item.Element)
             {
-                case IButtonController button: // Button, ImageButton
+                case IButtonController button: // Button
                     button.SendPressed();
                     button.SendReleased();
                     button.SendClicked();
-                    return;
-                case MenuItem menuItem:
-                    ((IMenuItemController)menuItem).Activate();
                     return;
                 case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                     foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
@@ -162,8 +157,6 @@ NAME is an element's x:Name or the [n] printed beside it.";
         {
             if (item.Element is Switch toggle)
                 toggle.IsToggled = !toggle.IsToggled;
-            else if (item.Element is CheckBox check)
-                check.IsChecked = !check.IsChecked;
             else
                 Wrong(item, "toggle");
         }
@@ -221,21 +214,11 @@ NAME is an element's x:Name or the [n] printed beside it.";
                 Say(item + " has no row " + number);
             else if (view is SelectableItemsView selectable && selectable.SelectionMode == SelectionMode.Single)
                 selectable.SelectedItem = items[index];
-            else if (view is SelectableItemsView multiple && multiple.SelectionMode == SelectionMode.Multiple)
-            {
-                var selected = multiple.SelectedItems.ToList();
-                if (!selected.Remove(items[index]))
-                    selected.Add(items[index]);
-                multiple.UpdateSelectedItems(selected);
-            }
-            else if (ScreenReader.RowView(view, items[index]) is View rowView && rowView.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                foreach (var tap in rowView.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
-                    tap.SendTapped(rowView);
             else
                 Say(item + " rows can't be selected");
         }
 
-        static void Answer(bool accept, string choice)
+        static void Answer(bool accept)
         {
             if (dialogs.Count == 0)
             {
@@ -243,26 +226,9 @@ NAME is an element's x:Name or the [n] printed beside it.";
                 return;
             }
             var d = dialogs[dialogs.Count - 1];
-            if (d.Sheet != null && accept)
-            {
-                var buttons = SheetButtons(d.Sheet);
-                int index = int.TryParse(choice, out int n) ? n - 1 : buttons.FindIndex(b => string.Equals(b, choice, StringComparison.OrdinalIgnoreCase));
-                if (index < 0 || index >= buttons.Count)
-                {
-                    Say("usage: accept N|TEXT (buttons 1-" + buttons.Count + ")");
-                    return;
-                }
-                dialogs.Remove(d);
-                d.Sheet.SetResult(buttons[index]);
-                return;
-            }
             dialogs.Remove(d);
             if (d.Alert != null)
                 d.Alert.SetResult(accept && d.Alert.Accept != null); // a one-button alert answers false, as on a phone
-            else if (d.Sheet != null)
-                d.Sheet.SetResult(d.Sheet.Cancel);
-            else
-                d.Prompt.SetResult(accept ? (choice.Length > 0 ? choice : d.Prompt.InitialValue ?? "") : null);
         }
 
         /// <summary>The hardware back button, as Android hands it to Xamarin.Forms.</summary>
@@ -270,7 +236,7 @@ NAME is an element's x:Name or the [n] printed beside it.";
         {
             var modals = app.MainPage.Navigation.ModalStack;
             if (dialogs.Count > 0)
-                Answer(false, ""); // an open alert is cancelled
+                Answer(false); // an open alert is cancelled
             else if (modals.Count == 0 && MenuOpen)
                 Flyout.IsPresented = false; // the drawer takes the back key first
             else if (!(modals.Count > 0 ? modals[modals.Count - 1] : app.MainPage).SendBackButtonPressed())

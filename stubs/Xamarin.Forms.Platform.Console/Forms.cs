@@ -45,7 +45,7 @@ namespace Xamarin.Forms.Platform.Console
 
         public void BeginInvokeOnMainThread(Action action) => loop.Post(_ => action(), null);
         public void StartTimer(TimeSpan interval, Func<bool> callback) => loop.StartTimer(interval, callback);
-        public Ticker CreateTicker() => new LoopTicker(loop);
+        public Ticker CreateTicker() => throw new NotSupportedException("no animations on the console device");
         public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
 
         public string GetHash(string input) => GetMD5Hash(input);
@@ -84,11 +84,7 @@ namespace Xamarin.Forms.Platform.Console
     {
         public IResourceDictionary GetSystemResources()
         {
-            var resources = new ResourceDictionary();
-            foreach (var key in new[] { Device.Styles.TitleStyleKey, Device.Styles.SubtitleStyleKey, Device.Styles.BodyStyleKey,
-                                        Device.Styles.CaptionStyleKey, Device.Styles.ListItemTextStyleKey, Device.Styles.ListItemDetailTextStyleKey })
-                resources[key] = new Style(typeof(Label));
-            return resources;
+            return new ResourceDictionary();
         }
     }
 
@@ -105,28 +101,5 @@ namespace Xamarin.Forms.Platform.Console
             saved = new Dictionary<string, object>(properties);
             return Task.CompletedTask;
         }
-    }
-
-    /// <summary>Animation clock: ticks every 16 ms on the main loop while animations run.</summary>
-    sealed class LoopTicker : Ticker
-    {
-        readonly MainLoop loop;
-        bool enabled;
-
-        public LoopTicker(MainLoop loop) => this.loop = loop;
-
-        protected override void EnableTimer()
-        {
-            if (enabled) return;
-            enabled = true;
-            loop.StartTimer(TimeSpan.FromMilliseconds(16), () =>
-            {
-                if (!enabled) return false;
-                SendSignals(-1);
-                return enabled;
-            });
-        }
-
-        protected override void DisableTimer() => enabled = false;
     }
 }

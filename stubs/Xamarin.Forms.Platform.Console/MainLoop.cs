@@ -59,18 +59,6 @@ namespace Xamarin.Forms.Platform.Console
             }
         }
 
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (IsMainThread)
-            {
-                d(state);
-                return;
-            }
-            var done = new System.Threading.Tasks.TaskCompletionSource<bool>();
-            Post(s => { try { d(s); done.SetResult(true); } catch (Exception e) { done.SetException(e); } }, state);
-            done.Task.GetAwaiter().GetResult();
-        }
-
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             long ms = Math.Max(1, (long)interval.TotalMilliseconds);
@@ -223,7 +211,6 @@ namespace Xamarin.Forms.Platform.Console
                         inFlight.TryAdd(request, 0);
                     break;
                 case "System.Net.Http.HttpRequestOut.Stop":
-                case "System.Net.Http.Response":
                     inFlight.TryRemove(request, out _);
                     break;
                 default:

@@ -26,8 +26,6 @@ namespace Xamarin.Forms.Platform.Console
         sealed class Dialog
         {
             public AlertArguments Alert;
-            public ActionSheetArguments Sheet;
-            public PromptArguments Prompt;
         }
 
         sealed class Notification
@@ -45,11 +43,6 @@ namespace Xamarin.Forms.Platform.Console
         static List<Page> shown = new List<Page>();
         static bool checking;
         static bool quitting;
-
-        /// <summary>Milliseconds without new UI work after which the app counts as idle (env GALDERIX_DEVICE_QUIET_MS).</summary>
-        public static int QuietMilliseconds = EnvInt("GALDERIX_DEVICE_QUIET_MS", 400);
-        /// <summary>Longest wait for the app to become idle after a command (env GALDERIX_DEVICE_MAX_SETTLE_MS).</summary>
-        public static int MaxSettleMilliseconds = EnvInt("GALDERIX_DEVICE_MAX_SETTLE_MS", 15000);
 
         /// <summary>A push notification reached the phone (the platform head's push receiver subscribes).</summary>
         public static event Action<PushMessage> PushReceived;
@@ -72,17 +65,15 @@ namespace Xamarin.Forms.Platform.Console
 
         /// <summary>
         /// Starts the app (launcher(notificationId), as the head's activity would), prints its screen, then
-        /// reads commands from input (standard input by default) until `quit` or the end of input, and exits.
+        /// reads commands from standard input until `quit` or the end of input, and exits.
         /// </summary>
-        public static void Run(Func<string, Application> appLauncher, string notificationId = null, TextReader input = null)
+        public static void Run(Func<string, Application> appLauncher, string notificationId = null)
         {
             Forms.Init();
             var loop = MainLoop.Instance;
             loop.AfterWork = CheckScreen;
             loop.Crashed = e => Out.WriteLine("[crash] " + Describe(e));
             MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (p, a) => dialogs.Add(new Dialog { Alert = a }));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (p, a) => dialogs.Add(new Dialog { Sheet = a }));
-            MessagingCenter.Subscribe<Page, PromptArguments>(subscriber, Page.PromptSignalName, (p, a) => dialogs.Add(new Dialog { Prompt = a }));
             launcher = appLauncher;
             AppDomain.CurrentDomain.UnhandledException += (s, e) =>
                 Out.WriteLine("[crash] on a background thread, the app dies: " + Describe(e.ExceptionObject as Exception ?? new Exception("" + e.ExceptionObject)));
@@ -92,12 +83,11 @@ namespace Xamarin.Forms.Platform.Console
             Settle();
             Print();
 
-            input = input ?? System.Console.In;
             var commands = new BlockingCollection<string>();
             var reader = new Thread(() =>
             {
                 string line;
-                while ((line = input.ReadLine()) != null)
+                while ((line = System.Console.In.ReadLine()) != null)
                     commands.Add(line);
                 commands.CompleteAdding();
             }) { IsBackground = true, Name = "stdin" };
@@ -126,10 +116,7 @@ namespace Xamarin.Forms.Platform.Console
             Environment.Exit(0);
         }
 
-        static int EnvInt(string name, int fallback)
-            => int.TryParse(Environment.GetEnvironmentVariable(name), out int value) && value > 0 ? value : fallback;
-
-        static void Settle() => MainLoop.Instance.RunUntilIdle(QuietMilliseconds, MaxSettleMilliseconds);
+        static void Settle() => MainLoop.Instance.RunUntilIdle(quietMs: 400, maxMs: 15000);
 
         static string Describe(Exception e)
         {
@@ -188,7 +175,6 @@ namespace Xamarin.Forms.Platform.Console
                 chain.Add(page);
                 page = page is FlyoutPage flyout ? flyout.Detail
                     : page is NavigationPage nav ? nav.CurrentPage
-                    : page is TabbedPage tabs ? tabs.CurrentPage
                     : null;
             }
             return chain;
@@ -276,10 +262,6 @@ namespace Xamarin.Forms.Platform.Console
                 var d = dialogs[dialogs.Count - 1];
                 if (d.Alert != null)
                     Out.WriteLine("alert \"" + d.Alert.Title + "\": " + d.Alert.Message + " (" + (d.Alert.Accept != null ? "accept: " + d.Alert.Accept + " | cancel: " + d.Alert.Cancel : "accept: " + d.Alert.Cancel) + ")");
-                else if (d.Sheet != null)
-                    Out.WriteLine("sheet \"" + d.Sheet.Title + "\": " + string.Join("  ", SheetButtons(d.Sheet).Select((b, i) => (i + 1) + ") " + b)) + (d.Sheet.Cancel != null ? " (cancel: " + d.Sheet.Cancel + ")" : ""));
-                else
-                    Out.WriteLine("prompt \"" + d.Prompt.Title + "\": " + d.Prompt.Message + " [" + (d.Prompt.InitialValue ?? d.Prompt.Placeholder) + "] (accept TEXT: " + d.Prompt.Accept + " | cancel: " + d.Prompt.Cancel + ")");
                 if (dialogs.Count > 1)
                     Out.WriteLine("(" + (dialogs.Count - 1) + " more alerts behind it)");
             }
@@ -299,15 +281,6 @@ namespace Xamarin.Forms.Platform.Console
                 Out.WriteLine("status: network off");
             foreach (var n in shade)
                 Out.WriteLine("status: notification " + n.Id + ": " + n.Title + " | " + n.Text);
-        }
-
-        static List<string> SheetButtons(ActionSheetArguments sheet)
-        {
-            var buttons = new List<string>();
-            if (sheet.Destruction != null)
-                buttons.Add(sheet.Destruction);
-            buttons.AddRange(sheet.Buttons ?? Enumerable.Empty<string>());
-            return buttons;
         }
     }
 }

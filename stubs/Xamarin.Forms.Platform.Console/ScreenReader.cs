@@ -82,8 +82,6 @@ namespace Xamarin.Forms.Platform.Console
                 Line("titlebar: " + (back ? "<- " : "") + page.Title);
                 Walk(NavigationPage.GetTitleView(page));
             }
-            foreach (var tool in page.ToolbarItems)
-                Item("toolbar", tool, tool.Text + (tool.IsEnabled ? "" : " (disabled)"));
             if (bar)
                 Line("----");
             if (page is ContentPage content)
@@ -92,8 +90,6 @@ namespace Xamarin.Forms.Platform.Console
                 ReadPage(nested.CurrentPage);
             else
                 Line("page: " + page.GetType().Name);
-            if (page.IsBusy)
-                Line("busy: (spinner)");
         }
 
         string NameOf(Element e) => e != null && names.TryGetValue(e, out var n) ? n : null;
@@ -129,7 +125,7 @@ namespace Xamarin.Forms.Platform.Console
         static bool IsTappable(Element e) => e is View v && v.GestureRecognizers.Any(g => g is TapGestureRecognizer);
 
         static bool IsTouchable(Element e)
-            => e is IButtonController || e is InputView || e is Switch || e is CheckBox || e is Picker || e is DatePicker
+            => e is IButtonController || e is InputView || e is Switch || e is Picker || e is DatePicker
                || e is ListView || e is ItemsView || IsTappable(e);
 
         static bool Visible(Element e) => e != null && (!(e is VisualElement v) || v.IsVisible);
@@ -198,22 +194,16 @@ namespace Xamarin.Forms.Platform.Console
                     if (LabelText(label).Length > 0)
                         Show("label", label, LabelText(label));
                     break;
-                case InputView input: // Entry, Editor, SearchBar
-                    string placeholder = (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder ?? (input as SearchBar)?.Placeholder;
+                case InputView input: // Entry, Editor
+                    string placeholder = (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder;
                     Item(input.GetType().Name.ToLowerInvariant(), input, (string.IsNullOrEmpty(input.Text) ? "(" + placeholder + ")" : "\"" + input.Text + "\"")
-                        + ((input as Entry)?.IsPassword == true ? " (password)" : "") + States(input) + (input.IsReadOnly ? " (read-only)" : ""));
+                        + States(input));
                     break;
                 case Button button:
                     Item("button", button, (button.Text ?? SourceText(button.ImageSource)) + States(button));
                     break;
-                case ImageButton imageButton:
-                    Item("imagebutton", imageButton, SourceText(imageButton.Source) + States(imageButton));
-                    break;
                 case Switch toggle:
                     Item("switch", toggle, (toggle.IsToggled ? "on" : "off") + States(toggle));
-                    break;
-                case CheckBox check:
-                    Item("checkbox", check, (check.IsChecked ? "checked" : "unchecked") + States(check));
                     break;
                 case Picker picker:
                     string selected = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count
@@ -227,7 +217,7 @@ namespace Xamarin.Forms.Platform.Console
                     Show("image", image, SourceText(image.Source));
                     break;
                 case WebView web:
-                    string html = web.Source is HtmlWebViewSource h ? HtmlToText(h.Html) : web.Source is UrlWebViewSource u ? "(page " + u.Url + ")" : "";
+                    string html = web.Source is HtmlWebViewSource h ? HtmlToText(h.Html) : "";
                     if (rowParts != null)
                         Show("web", web, html);
                     else
@@ -266,33 +256,21 @@ namespace Xamarin.Forms.Platform.Console
         void ReadListView(ListView list)
         {
             var cells = list.TemplatedItems;
-            Item("list", list, cells.Count + " rows" + (list.IsRefreshing ? " (refreshing)" : ""));
-            Walk(list.HeaderElement);
+            Item("list", list, cells.Count + " rows");
             for (int i = 0; i < cells.Count; i++)
             {
                 var cell = cells[i];
                 if (cell is ViewCell viewCell)
                     Row(i + 1, viewCell.View);
-                else if (cell is TextCell text)
-                    Row(i + 1, null, text is ImageCell image ? "[" + SourceText(image.ImageSource) + "]" : null, text.Text, text.Detail);
                 else
                     Row(i + 1, null, cell?.BindingContext?.ToString());
             }
-            Walk(list.FooterElement);
         }
 
         void ReadItemsView(ItemsView view)
         {
             var items = view.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
             Item("list", view, items.Count + " rows");
-            Walk((view as StructuredItemsView)?.Header as View);
-            if (items.Count == 0 && view.EmptyView != null)
-            {
-                if (view.EmptyView is View emptyView)
-                    Walk(emptyView);
-                else
-                    Line("empty: " + view.EmptyView);
-            }
             var built = rowViews.GetOrCreateValue(view);
             foreach (var gone in built.Keys.Where(k => !items.Contains(k)).ToList())
             {
@@ -304,7 +282,6 @@ namespace Xamarin.Forms.Platform.Console
                 var row = RowView(view, items[i]);
                 Row(i + 1, row, row == null ? items[i]?.ToString() : null);
             }
-            Walk((view as StructuredItemsView)?.Footer as View);
         }
 
         /// <summary>The view a CollectionView shows for an item: its ItemTemplate with the item as BindingContext.</summary>
@@ -313,7 +290,7 @@ namespace Xamarin.Forms.Platform.Console
             var built = rowViews.GetOrCreateValue(view);
             if (item != null && built.TryGetValue(item, out var existing))
                 return existing;
-            var template = view.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, view) : view.ItemTemplate;
+            var template = view.ItemTemplate;
             var content = template?.CreateContent();
             var row = content as View ?? (content as ViewCell)?.View;
             if (row == null)
@@ -343,8 +320,7 @@ namespace Xamarin.Forms.Platform.Console
 
         public static string LabelText(Label label)
         {
-            var text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
-            return label.TextType == TextType.Html ? HtmlToText(text) : text ?? "";
+            return label.Text ?? "";
         }
 
         public static string SourceText(ImageSource source)
