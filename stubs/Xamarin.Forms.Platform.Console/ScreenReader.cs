@@ -262,8 +262,6 @@ namespace Xamarin.Forms.Platform.Console
                 var cell = cells[i];
                 if (cell is ViewCell viewCell)
                     Row(i + 1, viewCell.View);
-                else
-                    Row(i + 1, null, cell?.BindingContext?.ToString());
             }
         }
 
@@ -292,7 +290,7 @@ namespace Xamarin.Forms.Platform.Console
                 return existing;
             var template = view.ItemTemplate;
             var content = template?.CreateContent();
-            var row = content as View ?? (content as ViewCell)?.View;
+            var row = content as View;
             if (row == null)
                 return null;
             row.BindingContext = item;
@@ -329,7 +327,6 @@ namespace Xamarin.Forms.Platform.Console
             {
                 case null: return "(no image)";
                 case FileImageSource file: return file.File;
-                case UriImageSource uri: return uri.Uri?.ToString();
                 default: return "(" + source.GetType().Name + ")";
             }
         }
