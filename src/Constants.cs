@@ -9,8 +9,8 @@ namespace GaldeRix
     /// </summary>
     public static class Constants
     {
-        public static readonly string EmergencyAppUrl = ServerUrl("http://api.emergencyapp.example");
-        public static readonly string PetDataUrl = ServerUrl("http://mobileapps.petdata.example");
+        public static readonly string EmergencyAppUrl = ServerUrl("https://api.emergencyapp.example");
+        public static readonly string PetDataUrl = ServerUrl("https://mobileapps.petdata.example");
         public static readonly string VetCallsUrl = ServerUrl("https://vetcalls.example/adm");
         public static readonly string WebRTCSessionUrl = ServerUrl("http://webrtcserver.example/webrtc/createsession");
         public static readonly string CallingDoctorHubUrl = ServerUrl("https://calling-doctor.example/signalr");

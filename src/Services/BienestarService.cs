@@ -13,7 +13,7 @@ namespace GaldeRix.Services
 {
     /// <summary>
     /// Static client for the online doctor endpoints under Constants.BienestarApiUrl. Every call
-    /// builds its own HttpClient and throws ServiceProviderException on a null or non-success
+    /// shares one HttpClient and throws ServiceProviderException on a null or non-success
     /// response.
     /// </summary>
     public class BienestarService
@@ -34,7 +34,7 @@ namespace GaldeRix.Services
                 var url = String.Concat(Constants.BienestarApiUrl,
                     Constants.MelSpecialtyListServiceTemplate.Replace("{idprograma}", Uri.EscapeDataString("9")));
 
-                var response = await httpClient.GetAsync(url);
+                using var response = await httpClient.GetAsync(url);
                 if (response != null &&
                     response.IsSuccessStatusCode)
                 {
@@ -101,15 +101,15 @@ namespace GaldeRix.Services
                     url = url + Constants.MelSpecialtyAvailableTestDoctorServiceParameter;
                 }
 
-                var response = await httpClient.GetAsync(url);
+                using var response = await httpClient.GetAsync(url);
                 if (response != null &&
                     response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
                     var result = JsonConvert.DeserializeObject<List<DoctorData>>(content);
-                    // Only the first doctor returned is used. An empty list yields null, which
-                    // means no doctor is available rather than an error.
-                    return result.FirstOrDefault();
+                    // Only the first doctor returned is used. An empty list or an empty body yields
+                    // null, which means no doctor is available rather than an error.
+                    return result?.FirstOrDefault();
                 }
                 else
                 {
@@ -149,7 +149,7 @@ namespace GaldeRix.Services
                     .Replace("{calificacion}", rating.ToString()));
 
                 // All data travels in the URL, so the POST body is empty.
-                var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
+                using var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
                 if (response != null &&
                     response.IsSuccessStatusCode)
                 {
@@ -249,7 +249,7 @@ namespace GaldeRix.Services
                         ((int)logType).ToString()));
 
                 var httpClient = GetHttpClient();
-                var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
+                using var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
 
                 if (response != null &&
                     response.IsSuccessStatusCode)
@@ -258,7 +258,7 @@ namespace GaldeRix.Services
                     // The service reports success in its body, not just its status. The first
                     // entry must carry respuesta equal to 1, otherwise the log counts as not
                     // saved.
-                    var obj = JsonConvert.DeserializeObject<List<ServiceResponseData>>(content).FirstOrDefault();
+                    var obj = JsonConvert.DeserializeObject<List<ServiceResponseData>>(content)?.FirstOrDefault();
 
                     if (obj == null ||
                         !obj.respuesta.HasValue ||
@@ -283,14 +283,20 @@ namespace GaldeRix.Services
         #region Private Methods
 
         /// <summary>
-        /// Returns a new client that asks for JSON responses.
+        /// The one client, asking for JSON responses, that every call shares, so its connections
+        /// are reused instead of left open by a client per call.
+        /// </summary>
+        private static readonly HttpClient SharedHttpClient = new HttpClient
+        {
+            DefaultRequestHeaders = { Accept = { new MediaTypeWithQualityHeaderValue("application/json") } }
+        };
+
+        /// <summary>
+        /// Returns the shared client that asks for JSON responses.
         /// </summary>
         private static HttpClient GetHttpClient()
         {
-            var httpClient = new HttpClient();
-            httpClient.DefaultRequestHeaders.
-            Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-            return httpClient;
+            return SharedHttpClient;
         }
 
         #endregion

@@ -32,7 +32,7 @@ namespace GaldeRix.Services
                 var httpClient = GetHttpClient();
                 // Unlike the other service, no program id is added to this URL.
                 var url = String.Concat(Constants.ApiUrl, Constants.MelSpecialtyListServiceRelativeUrl);
-                var response = await httpClient.GetAsync(url);
+                using var response = await httpClient.GetAsync(url);
                 if (response != null &&
                     response.IsSuccessStatusCode)
                 {
@@ -97,15 +97,15 @@ namespace GaldeRix.Services
                     url = url + Constants.MelSpecialtyAvailableTestDoctorServiceParameter;
                 }
 
-                var response = await httpClient.GetAsync(url);
+                using var response = await httpClient.GetAsync(url);
                 if (response != null &&
                     response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
                     var result = JsonConvert.DeserializeObject<List<DoctorData>>(content);
-                    // Only the first doctor is used. An empty list returns null, meaning no doctor
-                    // is free.
-                    return result.FirstOrDefault();
+                    // Only the first doctor is used. An empty list or an empty body returns null,
+                    // meaning no doctor is free.
+                    return result?.FirstOrDefault();
                 }
                 else
                 {
@@ -145,7 +145,7 @@ namespace GaldeRix.Services
                     .Replace("{calificacion}",rating.ToString()));
 
                 // The call id and rating travel in the URL, so the POST body is empty.
-                var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
+                using var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
                 if (response != null &&
                     response.IsSuccessStatusCode)
                 {
@@ -245,7 +245,7 @@ namespace GaldeRix.Services
                         ((int)logType).ToString()));
 
                 var httpClient = GetHttpClient();
-                var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
+                using var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
 
                 if (response != null &&
                     response.IsSuccessStatusCode)
@@ -253,7 +253,7 @@ namespace GaldeRix.Services
                     var content = await response.Content.ReadAsStringAsync();
                     // Success must be confirmed in the body. A missing entry, a missing respuesta,
                     // or any value other than 1 throws.
-                    var obj = JsonConvert.DeserializeObject<List<ServiceResponseData>>(content).FirstOrDefault();
+                    var obj = JsonConvert.DeserializeObject<List<ServiceResponseData>>(content)?.FirstOrDefault();
 
                     if (obj == null ||
                         !obj.respuesta.HasValue ||
@@ -278,14 +278,20 @@ namespace GaldeRix.Services
         #region Private Methods
 
         /// <summary>
-        /// Returns a new client that asks for JSON responses.
+        /// The one client, asking for JSON responses, that every call shares, so its connections
+        /// are reused instead of left open by a client per call.
+        /// </summary>
+        private static readonly HttpClient SharedHttpClient = new HttpClient
+        {
+            DefaultRequestHeaders = { Accept = { new MediaTypeWithQualityHeaderValue("application/json") } }
+        };
+
+        /// <summary>
+        /// Returns the shared client that asks for JSON responses.
         /// </summary>
         private static HttpClient GetHttpClient()
         {
-            var httpClient = new HttpClient();
-            httpClient.DefaultRequestHeaders.
-            Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-            return httpClient;
+            return SharedHttpClient;
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -43,7 +44,7 @@ namespace GaldeRix.Services
                 url = url.Replace("{apellido}", Uri.EscapeDataString(lastName)).Replace("{documento}", Uri.EscapeDataString(identifier));
 
 
-                var response = await httpClient.GetAsync(url);
+                using var response = await httpClient.GetAsync(url);
 
                 if (response != null && response.IsSuccessStatusCode)
                 {
@@ -51,7 +52,7 @@ namespace GaldeRix.Services
                     var responseStream = await response.Content.ReadAsStringAsync();
 
                     // Deserialize response stream
-                    var loginData = JsonConvert.DeserializeObject<List<LoginData>>(responseStream).FirstOrDefault();
+                    var loginData = JsonConvert.DeserializeObject<List<LoginData>>(responseStream)?.FirstOrDefault();
 
                     if (loginData == null)
                     {
@@ -115,7 +116,7 @@ namespace GaldeRix.Services
                 // Create url (base address) for our service call
                 var url = Constants.EmergencyAppUrl + "/soswsdeploy/menu.aspx";
 
-                var response = await httpClient.GetAsync(url);
+                using var response = await httpClient.GetAsync(url);
 
                 if (response != null && response.IsSuccessStatusCode)
                 {
@@ -162,7 +163,7 @@ namespace GaldeRix.Services
                 url = url.Replace("{idmenu}", catalogTypeId.ToString());
 
 
-                var response = await httpClient.GetAsync(url);
+                using var response = await httpClient.GetAsync(url);
 
                 if (response != null && response.IsSuccessStatusCode)
                 {
@@ -212,7 +213,7 @@ namespace GaldeRix.Services
                 url = url.Replace("{idsecciontexto}", serviceTypeId.ToString());
 
 
-                var response = await httpClient.GetAsync(url);
+                using var response = await httpClient.GetAsync(url);
 
                 if (response != null && response.IsSuccessStatusCode)
                 {
@@ -278,7 +279,7 @@ namespace GaldeRix.Services
                 }
 
 
-                var response = await httpClient.GetAsync(url);
+                using var response = await httpClient.GetAsync(url);
 
                 if (response != null && response.IsSuccessStatusCode)
                 {
@@ -325,7 +326,7 @@ namespace GaldeRix.Services
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{idsubmenutexto}", serviceId.ToString());
 
-                var response = await httpClient.GetAsync(url);
+                using var response = await httpClient.GetAsync(url);
 
                 if (response != null && response.IsSuccessStatusCode)
                 {
@@ -333,7 +334,7 @@ namespace GaldeRix.Services
                     var responseStream = await response.Content.ReadAsStringAsync();
 
                     // Deserialize response stream
-                    var serviceDetailData = JsonConvert.DeserializeObject<List<ServiceDetailData>>(responseStream).FirstOrDefault();
+                    var serviceDetailData = JsonConvert.DeserializeObject<List<ServiceDetailData>>(responseStream)?.FirstOrDefault();
 
                     return serviceDetailData;
                 }
@@ -380,7 +381,7 @@ namespace GaldeRix.Services
                 url += "?idsubmenu=" + catalogItemId.Value.ToString();
             }
 
-            var response = await httpClient.GetAsync(url);
+            using var response = await httpClient.GetAsync(url);
 
             if (response != null && response.IsSuccessStatusCode)
             {
@@ -424,7 +425,7 @@ namespace GaldeRix.Services
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idcliente}", userId.ToString()).Replace("{idmoduloactivar}", serviceId.ToString());
 
-                var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
+                using var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
 
                 if (response != null && response.IsSuccessStatusCode)
                 {
@@ -432,7 +433,7 @@ namespace GaldeRix.Services
                     var responseStream = await response.Content.ReadAsStringAsync();
 
                     // Deserialize response stream
-                    var responseData = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseStream).FirstOrDefault();
+                    var responseData = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseStream)?.FirstOrDefault();
                     if (responseData == null || (!responseData.respuesta.HasValue || responseData.respuesta.Value != 1))
                     {
                         throw new ServiceProviderException();
@@ -470,7 +471,7 @@ namespace GaldeRix.Services
             // Assign 'url' params with the apropriate values
             url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idcliente}", userId.ToString());
 
-            var response = await httpClient.GetAsync(url);
+            using var response = await httpClient.GetAsync(url);
 
             if (response != null && response.IsSuccessStatusCode)
             {
@@ -527,7 +528,7 @@ namespace GaldeRix.Services
                 url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idclientepadre}", parentUserId.ToString())
                          .Replace("{apellidofam}", Uri.EscapeDataString(lastName)).Replace("{nombrefam}", Uri.EscapeDataString(firstName)).Replace("{documentofam}", Uri.EscapeDataString(identifier));
 
-                var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
+                using var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
 
                 if (response != null && response.IsSuccessStatusCode)
                 {
@@ -535,7 +536,7 @@ namespace GaldeRix.Services
                     var responseStream = await response.Content.ReadAsStringAsync();
 
                     // Deserialize response stream
-                    var responseData = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseStream).FirstOrDefault();
+                    var responseData = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseStream)?.FirstOrDefault();
                     if (responseData == null || (!responseData.respuesta.HasValue || responseData.respuesta.Value != 1))
                     {
                         throw new ServiceProviderException();
@@ -591,7 +592,7 @@ namespace GaldeRix.Services
                 url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idcliente}", relativeUserId.ToString())
                          .Replace("{apellidofam}", Uri.EscapeDataString(lastName)).Replace("{nombrefam}", Uri.EscapeDataString(firstName)).Replace("{documentofam}", Uri.EscapeDataString(identifier));
 
-                var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
+                using var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
 
                 if (response != null && response.IsSuccessStatusCode)
                 {
@@ -599,7 +600,7 @@ namespace GaldeRix.Services
                     var responseStream = await response.Content.ReadAsStringAsync();
 
                     // Deserialize response stream
-                    var responseData = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseStream).FirstOrDefault();
+                    var responseData = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseStream)?.FirstOrDefault();
                     if (responseData == null || (!responseData.respuesta.HasValue || responseData.respuesta.Value != 1))
                     {
                         throw new ServiceProviderException();
@@ -639,7 +640,7 @@ namespace GaldeRix.Services
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idcliente}", relativeUserId.ToString());
 
-                var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
+                using var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
 
                 if (response != null && response.IsSuccessStatusCode)
                 {
@@ -647,7 +648,7 @@ namespace GaldeRix.Services
                     var responseStream = await response.Content.ReadAsStringAsync();
 
                     // Deserialize response stream
-                    var responseData = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseStream).FirstOrDefault();
+                    var responseData = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseStream)?.FirstOrDefault();
                     if (responseData == null || (!responseData.respuesta.HasValue || responseData.respuesta.Value != 1))
                     {
                         throw new ServiceProviderException();
@@ -687,7 +688,7 @@ namespace GaldeRix.Services
                 // Assign 'url' params with the apropriate values
                 url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idcliente}", userId.ToString());
 
-                var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
+                using var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
 
                 if (response != null && response.IsSuccessStatusCode)
                 {
@@ -695,7 +696,7 @@ namespace GaldeRix.Services
                     var responseStream = await response.Content.ReadAsStringAsync();
 
                     // Deserialize response stream
-                    var responseData = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseStream).FirstOrDefault();
+                    var responseData = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseStream)?.FirstOrDefault();
                     if (responseData == null || (!responseData.respuesta.HasValue || responseData.respuesta.Value != 1))
                     {
                         throw new ServiceProviderException();
@@ -740,9 +741,9 @@ namespace GaldeRix.Services
                 url = url.Replace("{postkey}", "YOUR_POST_KEY").Replace("{idcliente}", userId.ToString())
                          .Replace("{email}", Uri.EscapeDataString(email ?? String.Empty)).Replace("{telefono}", Uri.EscapeDataString(phoneNumber ?? String.Empty))
                          .Replace("{genero}", gender.HasValue ? gender.Value.ToString() : "")
-                         .Replace("{fechanac}", birthDate.HasValue ? Uri.EscapeDataString(birthDate.Value.ToString("MM/dd/yyyy")) : "");
+                         .Replace("{fechanac}", birthDate.HasValue ? Uri.EscapeDataString(birthDate.Value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture)) : "");
 
-                var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
+                using var response = await httpClient.PostAsync(url, new StringContent(String.Empty));
 
                 if (response != null && response.IsSuccessStatusCode)
                 {
@@ -750,7 +751,7 @@ namespace GaldeRix.Services
                     var responseStream = await response.Content.ReadAsStringAsync();
 
                     // Deserialize response stream
-                    var responseData = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseStream).FirstOrDefault();
+                    var responseData = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseStream)?.FirstOrDefault();
                     if (responseData == null || (!responseData.respuesta.HasValue || responseData.respuesta.Value != 1))
                     {
                         throw new ServiceProviderException();
@@ -775,14 +776,20 @@ namespace GaldeRix.Services
         /// <returns>The http client.</returns>
         private static HttpClient GetHttpClient()
         {
-            return new HttpClient
-            {
-                DefaultRequestHeaders =
-                {
-                    Accept = { new MediaTypeWithQualityHeaderValue("application/json") }
-                }
-            };
+            return SharedHttpClient;
         }
+
+        /// <summary>
+        /// The one client that every call shares, so its connections are reused instead of left
+        /// open by a client per call.
+        /// </summary>
+        private static readonly HttpClient SharedHttpClient = new HttpClient
+        {
+            DefaultRequestHeaders =
+            {
+                Accept = { new MediaTypeWithQualityHeaderValue("application/json") }
+            }
+        };
         #endregion
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -23,7 +24,7 @@ namespace GaldeRix.Services
                 var url = string.Format(Constants.VetCallsUrl + "/wsservicios.aspx?funcion=listadoespecialidades");
 
                 //Create the request
-                var httpResponseMessage = await httpClient.GetAsync(url);
+                using var httpResponseMessage = await httpClient.GetAsync(url);
                 //Check the response message
                 if (httpResponseMessage != null && httpResponseMessage.IsSuccessStatusCode)
                 {
@@ -75,12 +76,12 @@ namespace GaldeRix.Services
                 }
 
                 //Create the request
-                var httpResponseMessage = await httpClient.GetAsync(url);
+                using var httpResponseMessage = await httpClient.GetAsync(url);
                 //Check the response message
                 if (httpResponseMessage != null && httpResponseMessage.IsSuccessStatusCode)
                 {
                     var responseResultJson = await httpResponseMessage.Content.ReadAsStringAsync();//getresult
-                    return JsonConvert.DeserializeObject<List<DoctorData>>(responseResultJson).FirstOrDefault();
+                    return JsonConvert.DeserializeObject<List<DoctorData>>(responseResultJson)?.FirstOrDefault();
                 }
                 else
                 {
@@ -116,7 +117,7 @@ namespace GaldeRix.Services
                     .Replace("{calificacion}", rating.ToString());
 
                 //Create the request
-                var httpResponseMessage = await httpClient.PostAsync(url, new StringContent(string.Empty));
+                using var httpResponseMessage = await httpClient.PostAsync(url, new StringContent(string.Empty));
                 //Check the response message
                 if (httpResponseMessage != null && httpResponseMessage.IsSuccessStatusCode)
                 {
@@ -143,7 +144,7 @@ namespace GaldeRix.Services
                     .Replace("{postkey}", "POSTKEY_PLACEHOLDER");
 
                 //Create the request
-                var httpResponseMessage = await httpClient.GetAsync(url);
+                using var httpResponseMessage = await httpClient.GetAsync(url);
                 //Check the response message
                 if (httpResponseMessage != null && httpResponseMessage.IsSuccessStatusCode)
                 {
@@ -176,7 +177,7 @@ namespace GaldeRix.Services
                     .Replace("{idcliente}", userId.ToString());
 
                 //Create the request
-                var httpResponseMessage = await httpClient.GetAsync(url);
+                using var httpResponseMessage = await httpClient.GetAsync(url);
                 //Check the response message
                 if (httpResponseMessage != null && httpResponseMessage.IsSuccessStatusCode)
                 {
@@ -241,15 +242,15 @@ namespace GaldeRix.Services
                     .Replace("{raza}", Uri.EscapeDataString(breed))
                     .Replace("{generomasc}", ((int)gender).ToString())
                     .Replace("{idtipomascota}", ((int)type).ToString())
-                    .Replace("{fechanacmasc}", birthDate.ToString("MM/dd/yyyy"));
+                    .Replace("{fechanacmasc}", birthDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
 
                 //Create the request
-                var httpResponseMessage = await httpClient.PostAsync(url, new StringContent(string.Empty));
+                using var httpResponseMessage = await httpClient.PostAsync(url, new StringContent(string.Empty));
                 //Check the response message
                 if (httpResponseMessage != null && httpResponseMessage.IsSuccessStatusCode)
                 {
                     var responseResultJson = await httpResponseMessage.Content.ReadAsStringAsync();//getresult
-                    ServiceResponseData serviceControlResponse = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseResultJson).FirstOrDefault();
+                    ServiceResponseData serviceControlResponse = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseResultJson)?.FirstOrDefault();
 
                     if (serviceControlResponse == null || serviceControlResponse.respuesta == null || serviceControlResponse.respuesta.Value != 1)
                     {
@@ -314,15 +315,15 @@ namespace GaldeRix.Services
                     .Replace("{raza}", Uri.EscapeDataString(breed))
                     .Replace("{generomasc}", ((int)gender).ToString())
                     .Replace("{idtipomascota}", ((int)type).ToString())
-                    .Replace("{fechanacmasc}", birthDate.ToString("MM/dd/yyyy"));
+                    .Replace("{fechanacmasc}", birthDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
 
                 //Create the request
-                var httpResponseMessage = await httpClient.PostAsync(url, new StringContent(string.Empty));
+                using var httpResponseMessage = await httpClient.PostAsync(url, new StringContent(string.Empty));
                 //Check the response message
                 if (httpResponseMessage != null && httpResponseMessage.IsSuccessStatusCode)
                 {
                     var responseResultJson = await httpResponseMessage.Content.ReadAsStringAsync();//getresult
-                    ServiceResponseData serviceControlResponse = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseResultJson).FirstOrDefault();
+                    ServiceResponseData serviceControlResponse = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseResultJson)?.FirstOrDefault();
 
                     if (serviceControlResponse == null || serviceControlResponse.respuesta == null || serviceControlResponse.respuesta.Value != 1)
                     {
@@ -360,12 +361,12 @@ namespace GaldeRix.Services
                     .Replace("{idmascota}", petId.ToString());
 
                 //Create the request
-                var httpResponseMessage = await httpClient.PostAsync(url, new StringContent(string.Empty));
+                using var httpResponseMessage = await httpClient.PostAsync(url, new StringContent(string.Empty));
                 //Check the response message
                 if (httpResponseMessage != null && httpResponseMessage.IsSuccessStatusCode)
                 {
                     var responseResultJson = await httpResponseMessage.Content.ReadAsStringAsync();//getresult
-                    ServiceResponseData serviceControlResponse = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseResultJson).FirstOrDefault();
+                    ServiceResponseData serviceControlResponse = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseResultJson)?.FirstOrDefault();
 
                     if (serviceControlResponse == null || serviceControlResponse.respuesta == null || serviceControlResponse.respuesta.Value != 1)
                     {
@@ -442,12 +443,12 @@ namespace GaldeRix.Services
                     .Replace("{idtipolog}", ((int)logType).ToString());
 
                 //Create the request
-                var httpResponseMessage = await httpClient.PostAsync(url, new StringContent(string.Empty));
+                using var httpResponseMessage = await httpClient.PostAsync(url, new StringContent(string.Empty));
                 //Check the response message
                 if (httpResponseMessage != null && httpResponseMessage.IsSuccessStatusCode)
                 {
                     var responseResultJson = await httpResponseMessage.Content.ReadAsStringAsync();//getresult
-                    ServiceResponseData serviceControlResponse = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseResultJson).FirstOrDefault();
+                    ServiceResponseData serviceControlResponse = JsonConvert.DeserializeObject<List<ServiceResponseData>>(responseResultJson)?.FirstOrDefault();
 
                     if (serviceControlResponse == null || serviceControlResponse.respuesta == null || serviceControlResponse.respuesta.Value != 1)
                     {
@@ -465,12 +466,18 @@ namespace GaldeRix.Services
             }
         }
 
+        /// <summary>
+        /// The one client that every call shares, so its connections are reused instead of left
+        /// open by a client per call.
+        /// </summary>
+        private static readonly HttpClient SharedHttpClient = new HttpClient
+        {
+            DefaultRequestHeaders = { Accept = { new MediaTypeWithQualityHeaderValue("application/json") } }
+        };
+
         private static HttpClient GetHttpClient()
         {
-            HttpClient httpClient = new HttpClient();
-            httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-
-            return httpClient;
+            return SharedHttpClient;
         }
     }
 }

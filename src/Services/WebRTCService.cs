@@ -17,7 +17,7 @@ namespace GaldeRix.Services
                 var url = Constants.WebRTCSessionUrl;
 
                 //Create the request
-                var httpResponseMessage = await httpClient.GetAsync(url);
+                using var httpResponseMessage = await httpClient.GetAsync(url);
                 //Check the response message
                 if (httpResponseMessage.IsSuccessStatusCode)
                 {
@@ -36,12 +36,18 @@ namespace GaldeRix.Services
             }
         }
         
+        /// <summary>
+        /// The one client that every call shares, so its connections are reused instead of left
+        /// open by a client per call.
+        /// </summary>
+        private static readonly HttpClient SharedHttpClient = new HttpClient
+        {
+            DefaultRequestHeaders = { Accept = { new MediaTypeWithQualityHeaderValue("application/json") } }
+        };
+
         private static HttpClient GetHttpClient()
         {
-            HttpClient httpClient = new HttpClient();
-            httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-
-            return httpClient;
+            return SharedHttpClient;
         }
     }
 }

@@ -5,6 +5,8 @@ using GaldeRix.Common.SharedTypes;
 using GaldeRix.Console;
 using GaldeRix.Services;
 using System;
+using System.Linq;
+using System.Net.NetworkInformation;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -28,8 +30,11 @@ namespace GaldeRix.Tests
             DependencyService.Register<IAppVersionProvider, AppVersionProvider>();
         }
 
+        readonly AppHarness app;
+
         public ServicesTests(AppHarness app)
         {
+            this.app = app;
         }
 
         [Fact]
@@ -52,6 +57,26 @@ namespace GaldeRix.Tests
             await Assert.ThrowsAsync<ServiceProviderException>(() => BienestarService.RateMedicoEnLineaCall(999999, 3));
             Assert.Null(await MelService.GetMedicoEnLineaAvailableDoctor(5, 2001, null));
             Assert.Equal(-1, (await ServiceDataProvider.ProcessLogin("Nadie", "10000000")).idcliente);
+        }
+
+        [Fact]
+        public async Task RepeatedCallsReuseEachServiceConnection()
+        {
+            int port = new Uri(app.ServerUrl).Port;
+            int Open() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Count(c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
+
+            int before = Open();
+            for (int i = 0; i < 4; i++)
+            {
+                await MelService.GetMedicoEnLineaAvailableSpecialties();
+                await BienestarService.GetMedicoEnLineaAvailableSpecialties();
+                await VelService.GetVeterinarioEnLineaAvailableSpecialties();
+                await ServiceDataProvider.GetCatalogTypes();
+                await WebRTCService.GetSessionData();
+            }
+            // One connection at most per service, however many calls.
+            Assert.InRange(Open() - before, 0, 5);
         }
 
         [Fact]
