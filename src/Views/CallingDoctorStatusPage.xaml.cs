@@ -31,10 +31,9 @@ namespace GaldeRix.Views
         private string SessionId;
         private string Token;
         /// <summary>
-        /// Static, so a second instance of this page replaces the timer that the first instance's
-        /// handlers stop and start.
+        /// Each instance of this page has its own timer, which only its own handlers stop and start.
         /// </summary>
-        private static System.Timers.Timer Timer;
+        private System.Timers.Timer Timer;
         public bool IsCalling;
         public bool AbortedCall;
 
@@ -67,8 +66,9 @@ namespace GaldeRix.Views
                 // while the next doctor is being looked up.
                 Timer.Stop();
                 lblCallStatus.Text = TextResources.StatusMessage_LlamandoAlDoctor_CallTimeout;
-                // This opens a new hub connection without stopping the one made for the previous
-                // doctor.
+                // The connection made for the doctor who did not answer is stopped before a new one
+                // is opened, so a late reply from that doctor no longer reaches this page.
+                HubConnection?.Stop();
                 await EstablishConnection();
                 return;
             });
@@ -126,6 +126,10 @@ namespace GaldeRix.Views
                 // of them again. A null result or an id of 0 means no doctor is left.
                 var availableDoctor = await MelService.GetMedicoEnLineaAvailableDoctor(SpecialtyId, SessionHelper.LoginData.idcliente, DoctorIds);
 
+                // A cancel during the lookup has already left the page.
+                if (AbortedCall)
+                    return;
+
                 if (availableDoctor == null || availableDoctor.idmedico == 0)
                 {
                     activityIndicator.IsRunning = false;
@@ -168,9 +172,13 @@ namespace GaldeRix.Views
                 {
                     HubConnection = new HubConnection(Constants.CallingDoctorHubUrl, queryString);
                     ChatHubProxy = HubConnection.CreateHubProxy("LlamandoAlDoctorHub");
-                    // Wait() blocks until the connection is open. A failed start surfaces here as
-                    // an exception and goes to the catch below.
-                    HubConnection.Start().Wait();
+                    // The connection is awaited without blocking the UI thread. A failed start
+                    // surfaces here as an exception and goes to the catch below.
+                    await HubConnection.Start();
+
+                    // A cancel while the hub was connecting has already stopped it and left the page.
+                    if (AbortedCall)
+                        return;
 
                     // The handlers are registered before CallDoctor is invoked, so an immediate
                     // confirm or decline is not missed.
@@ -211,6 +219,19 @@ namespace GaldeRix.Views
             base.OnAppearing();
         }
 
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            // Leaving the page (back) removes it from the navigation: the call attempt ends with
+            // it, so no timeout rings a further doctor from a page no longer shown.
+            if (Parent == null)
+            {
+                AbortedCall = true;
+                Timer.Stop();
+                HubConnection?.Stop();
+            }
+        }
+
         private async void btnDeclineCall_Clicked(object sender, EventArgs e)
         {
             // This is set first, so a timeout already in progress will not open a new call.
@@ -227,7 +248,15 @@ namespace GaldeRix.Views
                     ChatHubProxy = HubConnection.CreateHubProxy("LlamandoAlDoctorHub");
                 }
 
-                await ChatHubProxy.Invoke("AbortCall", CurrentDoctorId.ToString());
+                try
+                {
+                    await ChatHubProxy.Invoke("AbortCall", CurrentDoctorId.ToString());
+                }
+                catch (Exception)
+                {
+                    // A connection that is closed or dropped cannot carry the abort; the call is
+                    // still cancelled here and the connection stopped below.
+                }
                 HubConnection.Stop();
             }
 

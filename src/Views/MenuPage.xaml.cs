@@ -58,8 +58,8 @@ namespace GaldeRix.Views
             if (MenuItems != null) return;
             try
             {
-                // MenuItems is set before the entries are added, so after an exception later calls
-                // stop at the guard above until ClearMenuItems runs.
+                // MenuItems is set before the entries are added; an exception clears it again, so
+                // the next call rebuilds the menu.
                 MenuItems = new List<Models.MenuItem>();
                 MenuItems.Clear();
 
@@ -112,10 +112,12 @@ namespace GaldeRix.Views
             }
             catch (ServiceProviderException)
             {
+                MenuItems = null;
                 await Application.Current.MainPage.DisplayAlert(TextResources.AlertTitle_Error.ToUpper(), TextResources.ErrorMessage_ServiceUnavailable, TextResources.AlertButton_Ok.ToUpper());
             }
             catch(Exception)
             {
+                MenuItems = null;
                 await Application.Current.MainPage.DisplayAlert(TextResources.AlertTitle_Error.ToUpper(), TextResources.ErrorMessage_UnknownError, TextResources.AlertButton_Ok.ToUpper());
             }
         }

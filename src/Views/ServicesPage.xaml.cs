@@ -78,6 +78,9 @@ namespace GaldeRix.Views
                 // The list lies inside a ScrollView, so its height is set from the row count, 70
                 // per row to match the cell template. Five items give 350.
                 servicesListView.HeightRequest = 70 * viewModel.ServiceItems.Count;
+                // An earlier appearance with no items may have hidden the list behind the label.
+                servicesListView.IsVisible = true;
+                lblNoResults.IsVisible = false;
             }
             else
             {

@@ -77,7 +77,7 @@ namespace GaldeRix.Tests
                 + "select specialtiesListView 3\ntap btnCall\nwait 3\naccept\nback\n"
                 + "select specialtiesListView 5\ntap btnCall\naccept\nback\n"
                 + "select specialtiesListView 4\ntap btnCall\ntap btnAbortCall\naccept\nback\n"
-                + "select specialtiesListView 2\ntap btnCall\nwait 16\nwait 4");
+                + "select specialtiesListView 2\ntap btnCall\nback\ntap btnCall\nwait 16\nwait 4");
 
             Assert.Contains("El profesional no puede atender su llamada", AppHarness.ScreenAfter(t, "wait 3"));
             Logged(mark, "LlamandoAlDoctorHub.declineCall idmedico=104 idcliente=1001");
@@ -88,10 +88,43 @@ namespace GaldeRix.Tests
             Assert.Contains("La llamada fue cancelada.", AppHarness.ScreenAfter(t, "tap btnAbortCall"));
             Logged(mark, "LlamandoAlDoctorHub.AbortCall idmedico=105 ");
 
+            // Back while the doctor is rung closes that call's connection, and no timeout of the page
+            // left behind rings another doctor: only the second call times out, once.
+            Logged(mark, @"CallDoctor idmedico=102 idcliente=1001 [^\n]* conn=(\d+): calling[^\n]*\n[^\n]*signalr/abort conn=\1: ");
+            Assert.Single(Regex.Matches(app.ServerLog.Substring(mark), "medicodisponible idespecialidad=2 NOidmedico=102"));
             Assert.Contains("lblCallStatus: El profesional no respondió", AppHarness.ScreenAfter(t, "wait 16"));
+            // The timeout closes the silent doctor's connection before the next doctor is looked up.
+            Logged(mark, @"signalr/abort conn=(\d+): connection \1 closed\n[^\n]*medicodisponible idespecialidad=2 NOidmedico=102");
             Assert.Contains("== CallingDoctorRoomPage", AppHarness.ScreenAfter(t, "wait 4"));
             Logged(mark, "medicodisponible idespecialidad=2 NOidmedico=102: doctor 103");
             Logged(mark, "LlamandoAlDoctorHub.confirmCall idllamada=\\d+ idmedico=103 idcliente=1001");
+        }
+
+        // Cancelling after the connection to the hub dropped (its server gone) still cancels the
+        // call. Runs on a server of its own, which it stops.
+        [Fact]
+        public void CancellingAfterTheConnectionDroppedStillCancels()
+        {
+            string url = AppHarness.FreeUrl();
+            var server = AppHarness.StartServer(url);
+            try
+            {
+                using var s = app.Open(null, "GALDERIX_SERVER=" + url);
+                foreach (string step in (Doctor + "tap btnContiniue\n" + Terms + "select specialtiesListView 2").Split('\n'))
+                    s.Do(step);
+                Assert.Contains("== CallingDoctorStatusPage", s.Do("tap btnCall"));
+                server.Kill(true);
+                server.WaitForExit();
+
+                string cancelled = s.Do("tap btnAbortCall");
+                Assert.DoesNotContain("[crash]", cancelled);
+                Assert.Contains("La llamada fue cancelada.", cancelled);
+                Assert.Contains("== CallingDoctorReasonForConsultationPage", s.Do("accept"));
+            }
+            finally
+            {
+                server.Kill(true);
+            }
         }
 
         [Fact]

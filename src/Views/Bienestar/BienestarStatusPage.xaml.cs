@@ -26,7 +26,7 @@ namespace GaldeRix.Views.Bienestar
         string ReasonForConsultation;
         string SessionId;
         string Token;
-        private static System.Timers.Timer Timer;
+        private System.Timers.Timer Timer;
 
 
         public bool IsCalling;
@@ -44,8 +44,7 @@ namespace GaldeRix.Views.Bienestar
             lblCallStatus.Text = TextResources.Label_EstablishingCall;
             btnAbortCall.Text = TextResources.ButtonLabel_AbortCall.ToUpper();
             DoctorIds = new List<long>();
-            // Timer is static, so the most recently built page's timer replaces any earlier one
-            // shared by all instances.
+            // Each instance of this page has its own timer.
             Timer = new System.Timers.Timer();
             Timer.Elapsed += new System.Timers.ElapsedEventHandler(Timer_Elapsed);
             // Interval is in milliseconds: 15000 gives a doctor 15 seconds to answer before the
@@ -64,6 +63,9 @@ namespace GaldeRix.Views.Bienestar
             {
                 Timer.Stop();
                 lblCallStatus.Text = TextResources.StatusMessage_LlamandoAlDoctor_CallTimeout;
+                // The connection made for the doctor who did not answer is stopped, so a late
+                // reply from that doctor no longer reaches this page.
+                HubConnection?.Stop();
                 await EstablishConnection();
             });
         }
@@ -118,6 +120,9 @@ namespace GaldeRix.Views.Bienestar
             try
             {
                 var availableDoctor = await BienestarService.GetMedicoEnLineaAvailableDoctor(SpecialtyId, SessionHelper.LoginData.idcliente, DoctorIds);
+                // A cancel during the lookup has already left the page.
+                if (AbortedCall)
+                    return;
                 // A null result or an idmedico of 0 both mean no doctor is free for this
                 // specialty.
                 if (availableDoctor == null || availableDoctor.idmedico == 0)
@@ -160,10 +165,12 @@ namespace GaldeRix.Views.Bienestar
                 {
                     HubConnection = new HubConnection(Constants.BienestarHubUrl, queryParams);
                     ChatHubProxy = HubConnection.CreateHubProxy("LlamandoAlDoctorHub");
-                    // Start() is blocked on synchronously here, so the calling thread (the UI
-                    // thread when reached from OnAppearing) waits until the hub connects or the
-                    // start fails, which then lands in the catch below.
-                    HubConnection.Start().Wait();
+                    // Start() is awaited, so the UI thread is not blocked while the hub connects;
+                    // a failed start lands in the catch below.
+                    await HubConnection.Start();
+                    // A cancel while the hub was connecting has already stopped it and left the page.
+                    if (AbortedCall)
+                        return;
 
                     // Handlers are registered after Start and before CallDoctor is invoked, so a
                     // doctor's reply can only arrive once both are in place.
@@ -200,6 +207,19 @@ namespace GaldeRix.Views.Bienestar
             base.OnAppearing();
         }
 
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            // Leaving the page (back) removes it from the navigation: the call attempt ends with
+            // it, so no timeout rings a further doctor from a page no longer shown.
+            if (Parent == null)
+            {
+                AbortedCall = true;
+                Timer.Stop();
+                HubConnection?.Stop();
+            }
+        }
+
         private async void btnDeclineCall_Clicked(object sender, EventArgs e)
         {
             AbortedCall = true;
@@ -215,7 +235,15 @@ namespace GaldeRix.Views.Bienestar
                 }
                 // AbortCall tells the current doctor the request is withdrawn before the
                 // connection is closed.
-                await ChatHubProxy.Invoke("AbortCall", CurrentDoctorId.ToString());
+                try
+                {
+                    await ChatHubProxy.Invoke("AbortCall", CurrentDoctorId.ToString());
+                }
+                catch (Exception)
+                {
+                    // A connection that is closed or dropped cannot carry the abort; the call is
+                    // still cancelled here and the connection stopped below.
+                }
                 HubConnection.Stop();
             }
             await Application.Current.MainPage.DisplayAlert(TextResources.AlertTitle_Message.ToUpper(), TextResources.StatusMessage_LlamandoAlDoctor_DeclinedCallByUser, TextResources.AlertButton_Ok.ToUpper());

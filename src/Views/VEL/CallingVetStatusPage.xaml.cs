@@ -33,10 +33,9 @@ namespace GaldeRix.Views.VEL
         private string Token = "";
 
         /// <summary>
-        /// Static, so every instance of this page shares one timer. Each constructor replaces it
-        /// and subscribes that instance's handler.
+        /// Each instance of this page has its own timer, with that instance's handler subscribed.
         /// </summary>
-        private static System.Timers.Timer Timer = null;
+        private System.Timers.Timer Timer = null;
 
         public bool IsCalling = false;
         public bool AbortedCall = false;
@@ -79,6 +78,9 @@ namespace GaldeRix.Views.VEL
             {
                 Timer.Stop();
                 lblCallStatus.Text = TextResources.StatusMessage_VeterinarioEnLinea_CallTimeout;
+                // The connection made for the vet who did not answer is stopped, so a late reply
+                // from that vet no longer reaches this page.
+                HubConnection?.Stop();
                 await EstablishConnection();
             });
         }
@@ -169,6 +171,10 @@ namespace GaldeRix.Views.VEL
                 // VetIds holds every vet already tried. It is passed to the service on each retry.
                 availableVet = await VelService.GetVeterinarioEnLineaAvailableVet(SpecialtyId, SessionHelper.LoginData.idcliente, VetIds);
 
+                // A cancel during the lookup has already left the page.
+                if (AbortedCall)
+                    return;
+
                 // A missing vet or an idmedico of 0 both count as no vet available. This case is
                 // logged as MEDICO_NO_DISPONIBLE.
                 if (availableVet == null || availableVet.idmedico == 0)
@@ -211,14 +217,18 @@ namespace GaldeRix.Views.VEL
                 if (!AbortedCall)
                 {
                     // A new connection is made on every attempt. The one from the previous attempt
-                    // is not stopped here.
+                    // was stopped when its timeout elapsed.
                     HubConnection = new HubConnection(Constants.VetCallsHubUrl, queryString);
                     ChatHubProxy = HubConnection.CreateHubProxy("VeterinarioHub");
 
-                    // This blocks until the connection starts. Handlers are registered only after
-                    // it starts, and the call is invoked only after they are registered, so a
-                    // reply cannot arrive before its handler exists.
-                    HubConnection.Start().Wait();
+                    // The start is awaited without blocking the UI thread. Handlers are registered
+                    // only after it starts, and the call is invoked only after they are registered,
+                    // so a reply cannot arrive before its handler exists.
+                    await HubConnection.Start();
+
+                    // A cancel while the hub was connecting has already stopped it and left the page.
+                    if (AbortedCall)
+                        return;
 
                     ChatHubProxy.On<string>("confirmCall", ConfirmCall);
                     ChatHubProxy.On<string>("declineCall", DeclineCall);
@@ -275,6 +285,21 @@ namespace GaldeRix.Views.VEL
         }
 
         /// <summary>
+        /// Leaving the page (back) removes it from the navigation: the call attempt ends with it,
+        /// so no timeout rings a further vet from a page no longer shown.
+        /// </summary>
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (Parent == null)
+            {
+                AbortedCall = true;
+                Timer.Stop();
+                HubConnection?.Stop();
+            }
+        }
+
+        /// <summary>
         /// Marks the call as aborted before anything else, so a retry running at the same time
         /// skips opening a new connection.
         /// </summary>
@@ -294,7 +319,15 @@ namespace GaldeRix.Views.VEL
 
                 // Tells the hub to cancel the call to the vet currently being tried, then closes
                 // the connection.
-                await ChatHubProxy.Invoke("AbortCall", CurrentVetId.ToString());
+                try
+                {
+                    await ChatHubProxy.Invoke("AbortCall", CurrentVetId.ToString());
+                }
+                catch (Exception)
+                {
+                    // A connection that is closed or dropped cannot carry the abort; the call is
+                    // still cancelled here and the connection stopped below.
+                }
 
                 HubConnection.Stop();
             }
