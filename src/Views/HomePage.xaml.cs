@@ -154,7 +154,7 @@ namespace GaldeRix.Views
         {
             switch (actionType)
             {
-                // The numbers passed to ServicesPage select which service it shows.
+                // The service type passed to ServicesPage selects which service it shows.
                 case ActionTypes.Services_LlamandoAlDoctor:
                     await Navigation.PushAsync(new CallingDoctorUserDataPage());
                     break;
@@ -162,10 +162,10 @@ namespace GaldeRix.Views
                     await Navigation.PushAsync(new TechnologicalSupportPage());
                     break;
                 case ActionTypes.Services_Emergencias:
-                    await Navigation.PushAsync(new ServicesPage(2)); // Emergencias
+                    await Navigation.PushAsync(new ServicesPage((int)ServiceTypes.EMERGENCIAS));
                     break;
                 case ActionTypes.Services_Odontologia:
-                    await Navigation.PushAsync(new ServicesPage(3)); // Odontología
+                    await Navigation.PushAsync(new ServicesPage((int)ServiceTypes.ODONTOLOGIA));
                     break;
 				case ActionTypes.Services_VeterinarioEnLinea:
 					await Navigation.PushAsync(new VEL.CallingVetUserDataPage());

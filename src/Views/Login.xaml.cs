@@ -130,7 +130,7 @@ namespace GaldeRix.Views
                     //Users who have not accepted the terms
                     if (loginData.idcallcenter != null)
                     {
-                        if (loginData.idcallcenter == 3)
+                        if (loginData.idcallcenter == (int)Common.Enums.CallCenters.BigDeal)
                         {
                             if(loginData.aceptoterminos != null)
                             {

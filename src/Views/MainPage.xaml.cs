@@ -32,7 +32,7 @@ namespace GaldeRix.Views
                 {
                     // Users of call center 3 must accept the terms before anything else; the
                     // return keeps Detail on the terms page instead of HomePage.
-                    if (SessionHelper.LoginData.idcallcenter.Value == 3 && !SessionHelper.UserHasReadTermsAndConditions())
+                    if (SessionHelper.LoginData.idcallcenter.Value == (int)CallCenters.BigDeal && !SessionHelper.UserHasReadTermsAndConditions())
                     {
                         GoToTermsAndConditions();
                         return;
@@ -158,15 +158,15 @@ namespace GaldeRix.Views
                     break;
 
                 case MenuItemType.Services:
-                    if (menuItem.Id == 99)
+                    if (menuItem.Id == (int)ServiceTypes.LLAMANDO_AL_DOCTOR)
                     {
                         page = new NavigationPage(new CallingDoctorUserDataPage());
                     }
-                    else if (menuItem.Id == 100)
+                    else if (menuItem.Id == (int)ServiceTypes.VETERINARIO_EN_LINEA)
                     {
                         page = new NavigationPage(new CallingVetUserDataPage());
                     }
-                    else if (menuItem.Id == 101)
+                    else if (menuItem.Id == (int)ServiceTypes.BIENESTAR)
                     {
                         page = new NavigationPage(new BienestarSelectServicePage());
                     }

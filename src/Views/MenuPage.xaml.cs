@@ -70,27 +70,27 @@ namespace GaldeRix.Views
                 // ActionType of its own.
                 if (SessionHelper.CanTakeAction(ActionTypes.Services_LlamandoAlDoctor))
                 {
-                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Services, ParentId = MenuItemType.Services, Id = 99, Title = TextResources.ButtonLabel_CallingDoctor, IsSecondary = true, ActionType = ActionTypes.Services_LlamandoAlDoctor });
+                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Services, ParentId = MenuItemType.Services, Id = (int)ServiceTypes.LLAMANDO_AL_DOCTOR, Title = TextResources.ButtonLabel_CallingDoctor, IsSecondary = true, ActionType = ActionTypes.Services_LlamandoAlDoctor });
                 }
                 if (SessionHelper.CanTakeAction(ActionTypes.Services_VeterinarioEnLinea))
                 {
-                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Services, ParentId = MenuItemType.Services, Id = 100, Title = TextResources.ButtonLabel_VeterinarioEnLinea, IsSecondary = true, ActionType = ActionTypes.Services_VeterinarioEnLinea });
+                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Services, ParentId = MenuItemType.Services, Id = (int)ServiceTypes.VETERINARIO_EN_LINEA, Title = TextResources.ButtonLabel_VeterinarioEnLinea, IsSecondary = true, ActionType = ActionTypes.Services_VeterinarioEnLinea });
                 }
                 if (SessionHelper.CanTakeAction(ActionTypes.Services_Bienestar))
                 {
-                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Services, ParentId = MenuItemType.Services, Id = 101, Title = TextResources.ButtonLabel_Bienestar, IsSecondary = true, ActionType = ActionTypes.Services_Bienestar });
+                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Services, ParentId = MenuItemType.Services, Id = (int)ServiceTypes.BIENESTAR, Title = TextResources.ButtonLabel_Bienestar, IsSecondary = true, ActionType = ActionTypes.Services_Bienestar });
                 }
                 if (SessionHelper.CanTakeAction(ActionTypes.Services_SoporteTecnologico))
                 {
-                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Services, ParentId = MenuItemType.Services, Id = 1, Title = TextResources.ButtonLabel_SoporteTecnologico, IsSecondary = true, ActionType = ActionTypes.Services_SoporteTecnologico });
+                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Services, ParentId = MenuItemType.Services, Id = (int)ServiceTypes.SOPORTE_TECNOLOGICO, Title = TextResources.ButtonLabel_SoporteTecnologico, IsSecondary = true, ActionType = ActionTypes.Services_SoporteTecnologico });
                 }
                 if (SessionHelper.CanTakeAction(ActionTypes.Services_Odontologia))
                 {
-                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Services, ParentId = MenuItemType.Services, Id = 3, Title = TextResources.ButtonLabel_Odontologia, IsSecondary = true, ActionType = ActionTypes.Services_Odontologia });
+                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Services, ParentId = MenuItemType.Services, Id = (int)ServiceTypes.ODONTOLOGIA, Title = TextResources.ButtonLabel_Odontologia, IsSecondary = true, ActionType = ActionTypes.Services_Odontologia });
                 }
                 if (SessionHelper.CanTakeAction(ActionTypes.Services_Emergencias))
                 {
-                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Services, ParentId = MenuItemType.Services, Id = 2, Title = TextResources.ButtonLabel_Emergencias, IsSecondary = true, ActionType = ActionTypes.Services_Emergencias });
+                    MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Services, ParentId = MenuItemType.Services, Id = (int)ServiceTypes.EMERGENCIAS, Title = TextResources.ButtonLabel_Emergencias, IsSecondary = true, ActionType = ActionTypes.Services_Emergencias });
                 }
 
                 MenuItems.Add(new Models.MenuItem { ItemType = MenuItemType.Catalogs, Title = TextResources.MenuItemLabel_MedicalCatalog, IsPrimary = true });

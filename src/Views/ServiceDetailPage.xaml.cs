@@ -5,6 +5,7 @@ using Xamarin.Forms.Xaml;
 using Plugin.Settings;
 using Plugin.Connectivity;
 using Xamarin.Essentials;
+using GaldeRix.Common.Enums;
 using GaldeRix.Common.Resources;
 
 namespace GaldeRix.Views
@@ -83,15 +84,15 @@ namespace GaldeRix.Views
             {
                 switch (ServiceTypeId)
                 {
-                    case 1:
-                        // Service type 1 opens a WhatsApp support chat; types 2 and 3 dial the
-                        // support line. Any other type id does nothing when tapped.
+                    case (int)ServiceTypes.SOPORTE_TECNOLOGICO:
+                        // Technological support opens a WhatsApp support chat; emergencies and
+                        // dentistry dial the support line. Any other type id does nothing when tapped.
                         Xamarin.Forms.OpenWhatsApp.Chat.Open("+5491100000000", "Soporte tecnológico welraLin...");
                         break;
-                    case 2:
+                    case (int)ServiceTypes.EMERGENCIAS:
                         PhoneDialer.Open("08109999999");
                         break;
-                    case 3:
+                    case (int)ServiceTypes.ODONTOLOGIA:
                         PhoneDialer.Open("08109999999");
                         break;
                     default:
