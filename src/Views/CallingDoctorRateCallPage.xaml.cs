@@ -41,9 +41,9 @@ namespace GaldeRix.Views
         private async void btnRating_Clicked(object sender, EventArgs e)
         {
             // All five rating buttons share this handler; the sender tells which one was tapped.
-            Button newParentButton = sender as Button;
+            Button button = sender as Button;
 
-            if (newParentButton == null)
+            if (button == null)
                 return;
 
             try
@@ -51,7 +51,7 @@ namespace GaldeRix.Views
                 // CommandParameter is set in XAML as the strings "1" to "5", so Parse yields 1 to
                 // 5; a button without a numeric parameter throws here and falls into the catch
                 // below.
-                short rating = short.Parse(newParentButton.CommandParameter as string);
+                short rating = short.Parse(button.CommandParameter as string);
                 await MelService.RateMedicoEnLineaCall(this.CallId, rating);
                 await Application.Current.MainPage.DisplayAlert(TextResources.AlertTitle_Message.ToUpper(),
                                                                 TextResources.StatusMessage_LlamandoAlDoctor_RateCallSuccess,

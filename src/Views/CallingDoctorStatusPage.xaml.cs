@@ -21,7 +21,7 @@ namespace GaldeRix.Views
     public partial class CallingDoctorStatusPage : ContentPage
     {
         private HubConnection HubConnection;
-        private IHubProxy ChatHubProxy;
+        private IHubProxy CallHubProxy;
         private long CurrentDoctorId;
         private List<long> DoctorIds;
 
@@ -171,7 +171,7 @@ namespace GaldeRix.Views
                 if (!AbortedCall)
                 {
                     HubConnection = new HubConnection(Constants.CallingDoctorHubUrl, queryString);
-                    ChatHubProxy = HubConnection.CreateHubProxy("LlamandoAlDoctorHub");
+                    CallHubProxy = HubConnection.CreateHubProxy("LlamandoAlDoctorHub");
                     // The connection is awaited without blocking the UI thread. A failed start
                     // surfaces here as an exception and goes to the catch below.
                     await HubConnection.Start();
@@ -182,12 +182,12 @@ namespace GaldeRix.Views
 
                     // The handlers are registered before CallDoctor is invoked, so an immediate
                     // confirm or decline is not missed.
-                    ChatHubProxy.On<string>("confirmCall", callId => ConfirmCall(callId));
-                    ChatHubProxy.On<string>("declineCall", songName => DeclineCall(songName));
+                    CallHubProxy.On<string>("confirmCall", callId => ConfirmCall(callId));
+                    CallHubProxy.On<string>("declineCall", DeclineCall);
 
                     // The argument order must match the server hub's CallDoctor signature. A blank
                     // reason is sent as "-" and a missing phone number as an empty string.
-                    await ChatHubProxy.Invoke("CallDoctor", CurrentDoctorId.ToString(), sesionData.SessionId, sesionData.Token, SessionHelper.LoginData.idcliente, SessionHelper.LoginData.nombre, SessionHelper.LoginData.apellido, string.IsNullOrWhiteSpace(ReasonForConsultation) ? "-" : ReasonForConsultation, "7", SessionHelper.LoginData.documento, SessionHelper.LoginData.telefono ?? string.Empty);
+                    await CallHubProxy.Invoke("CallDoctor", CurrentDoctorId.ToString(), sesionData.SessionId, sesionData.Token, SessionHelper.LoginData.idcliente, SessionHelper.LoginData.nombre, SessionHelper.LoginData.apellido, string.IsNullOrWhiteSpace(ReasonForConsultation) ? "-" : ReasonForConsultation, "7", SessionHelper.LoginData.documento, SessionHelper.LoginData.telefono ?? string.Empty);
                     Timer.Start();
                 }
             }
@@ -243,14 +243,14 @@ namespace GaldeRix.Views
             {
                 // A proxy is only created here if none exists. AbortCall is then sent to the
                 // doctor currently being rung, and the connection is closed after that.
-                if (ChatHubProxy == null)
+                if (CallHubProxy == null)
                 {
-                    ChatHubProxy = HubConnection.CreateHubProxy("LlamandoAlDoctorHub");
+                    CallHubProxy = HubConnection.CreateHubProxy("LlamandoAlDoctorHub");
                 }
 
                 try
                 {
-                    await ChatHubProxy.Invoke("AbortCall", CurrentDoctorId.ToString());
+                    await CallHubProxy.Invoke("AbortCall", CurrentDoctorId.ToString());
                 }
                 catch (Exception)
                 {

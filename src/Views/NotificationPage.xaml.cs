@@ -74,10 +74,10 @@ namespace GaldeRix.Views
 
     private async void btnDelete_Clicked(object sender, EventArgs e)
     {
-      var alertMessage = await Application.Current.MainPage.DisplayAlert(TextResources.ConfirmMessage_RemoveNotificationTitle, TextResources.ConfirmMessage_DeleteNotification, TextResources.ConfirmMessage_Yes, TextResources.ConfirmMessage_No);
+      var confirm = await Application.Current.MainPage.DisplayAlert(TextResources.ConfirmMessage_RemoveNotificationTitle, TextResources.ConfirmMessage_DeleteNotification, TextResources.ConfirmMessage_Yes, TextResources.ConfirmMessage_No);
 
       // Declining the confirmation leaves the user on this page.
-      if(alertMessage)
+      if(confirm)
       {
         try
         {

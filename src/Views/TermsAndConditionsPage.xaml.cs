@@ -69,16 +69,16 @@ namespace GaldeRix.Views
         /// <param name="e"> Parameter that represents the object of the swAcceptTermsAndConditions_Toggled event. </param>
         void swAcceptTermsAndConditions_Toggled(object sender, ToggledEventArgs e)
         {
-            Switch returnSwitch = sender as Switch;
+            Switch switchSender = sender as Switch;
 
             // Ignores events not raised by a Switch, leaving the button state unchanged.
-            if (returnSwitch == null)
+            if (switchSender == null)
             {
                 return;
             }
 
             //Enable the continue button depending on the status of the switch control
-            btnContiniue.IsEnabled = returnSwitch.IsToggled;
+            btnContiniue.IsEnabled = switchSender.IsToggled;
         }
     }
 }

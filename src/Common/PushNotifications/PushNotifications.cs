@@ -179,9 +179,9 @@ namespace GaldeRix.Common.PushNotifications
                 if (notificationViews == null)
                     notificationViews = new List<PushNotificationView>();
 
-                bool reader = notificationViews.Any(x => x.UserId == userId && x.NotificationId.Equals(notificationId));
+                bool read = notificationViews.Any(x => x.UserId == userId && x.NotificationId.Equals(notificationId));
 
-                if (!reader)
+                if (!read)
                 {
                     PushNotificationView notificationView = new PushNotificationView
                     {

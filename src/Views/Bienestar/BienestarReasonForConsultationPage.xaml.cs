@@ -59,13 +59,13 @@ namespace GaldeRix.Views.Bienestar
             // The editor's text reaches the page only through the binding context, so the reason
             // is read from the view model rather than from the Editor control. If the context is
             // not that view model, the tap does nothing.
-            var cd = BindingContext as CallingDoctorReasonForConsultationViewModel;
-            if (cd == null)
+            var viewModel = BindingContext as CallingDoctorReasonForConsultationViewModel;
+            if (viewModel == null)
             {
                 return;
             }
 
-            await Navigation.PushAsync(new BienestarStatusPage(SpecialtyId, cd.ReasonForConsultation));
+            await Navigation.PushAsync(new BienestarStatusPage(SpecialtyId, viewModel.ReasonForConsultation));
         }
 
         protected override async void OnAppearing()

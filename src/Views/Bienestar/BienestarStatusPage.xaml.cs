@@ -19,7 +19,7 @@ namespace GaldeRix.Views.Bienestar
     public partial class BienestarStatusPage : ContentPage
     {
         HubConnection HubConnection;
-        IHubProxy ChatHubProxy;
+        IHubProxy CallHubProxy;
         long CurrentDoctorId;
         List<long> DoctorIds;
         long SpecialtyId;
@@ -164,7 +164,7 @@ namespace GaldeRix.Views.Bienestar
                 if (!AbortedCall)
                 {
                     HubConnection = new HubConnection(Constants.BienestarHubUrl, queryParams);
-                    ChatHubProxy = HubConnection.CreateHubProxy("LlamandoAlDoctorHub");
+                    CallHubProxy = HubConnection.CreateHubProxy("LlamandoAlDoctorHub");
                     // Start() is awaited, so the UI thread is not blocked while the hub connects;
                     // a failed start lands in the catch below.
                     await HubConnection.Start();
@@ -174,10 +174,10 @@ namespace GaldeRix.Views.Bienestar
 
                     // Handlers are registered after Start and before CallDoctor is invoked, so a
                     // doctor's reply can only arrive once both are in place.
-                    ChatHubProxy.On<string>("confirmCall", (callId) => ConfirmCall(callId));
-                    ChatHubProxy.On<string>("declineCall", (callId) => DeclineCall(callId));
+                    CallHubProxy.On<string>("confirmCall", (callId) => ConfirmCall(callId));
+                    CallHubProxy.On<string>("declineCall", (callId) => DeclineCall(callId));
 
-                    await ChatHubProxy.Invoke("CallDoctor", CurrentDoctorId.ToString(), sessionData.SessionId, sessionData.Token, SessionHelper.LoginData.idcliente, SessionHelper.LoginData.nombre, SessionHelper.LoginData.apellido, string.IsNullOrWhiteSpace(ReasonForConsultation) ? "-" : ReasonForConsultation, "7", SessionHelper.LoginData.documento, (SessionHelper.LoginData.telefono ?? string.Empty));
+                    await CallHubProxy.Invoke("CallDoctor", CurrentDoctorId.ToString(), sessionData.SessionId, sessionData.Token, SessionHelper.LoginData.idcliente, SessionHelper.LoginData.nombre, SessionHelper.LoginData.apellido, string.IsNullOrWhiteSpace(ReasonForConsultation) ? "-" : ReasonForConsultation, "7", SessionHelper.LoginData.documento, (SessionHelper.LoginData.telefono ?? string.Empty));
                     Timer.Start();
                 }
             }
@@ -229,15 +229,15 @@ namespace GaldeRix.Views.Bienestar
             {
                 // The hub may exist without a proxy if cancel is pressed between constructing the
                 // connection and creating the proxy.
-                if (ChatHubProxy == null)
+                if (CallHubProxy == null)
                 {
-                    ChatHubProxy = HubConnection.CreateHubProxy("LlamandoAlDoctorHub");
+                    CallHubProxy = HubConnection.CreateHubProxy("LlamandoAlDoctorHub");
                 }
                 // AbortCall tells the current doctor the request is withdrawn before the
                 // connection is closed.
                 try
                 {
-                    await ChatHubProxy.Invoke("AbortCall", CurrentDoctorId.ToString());
+                    await CallHubProxy.Invoke("AbortCall", CurrentDoctorId.ToString());
                 }
                 catch (Exception)
                 {

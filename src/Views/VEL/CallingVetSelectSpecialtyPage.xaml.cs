@@ -53,15 +53,15 @@ namespace GaldeRix.Views.VEL
 
         async void specialtiesListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var Element = e.SelectedItem as Specialty;
+            var item = e.SelectedItem as Specialty;
 
             // A null selection comes from clearing SelectedItem below, not from a user tap.
-            if (Element == null)
+            if (item == null)
             {
                 return;
             }
 
-            await Navigation.PushAsync(new CallingVetReasonForConsultationPage(Pet, Element));
+            await Navigation.PushAsync(new CallingVetReasonForConsultationPage(Pet, item));
 
             // Cleared after the push so the same row can be tapped again on return; that clear
             // raises ItemSelected with null, which the guard above ignores.

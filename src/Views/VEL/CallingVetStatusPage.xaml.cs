@@ -19,7 +19,7 @@ namespace GaldeRix.Views.VEL
     public partial class CallingVetStatusPage : ContentPage
     {
         private HubConnection HubConnection = null;
-        private IHubProxy ChatHubProxy = null;
+        private IHubProxy CallHubProxy = null;
 
         private long CurrentVetId = 0;
         private List<long> VetIds = null;
@@ -219,7 +219,7 @@ namespace GaldeRix.Views.VEL
                     // A new connection is made on every attempt. The one from the previous attempt
                     // was stopped when its timeout elapsed.
                     HubConnection = new HubConnection(Constants.VetCallsHubUrl, queryString);
-                    ChatHubProxy = HubConnection.CreateHubProxy("VeterinarioHub");
+                    CallHubProxy = HubConnection.CreateHubProxy("VeterinarioHub");
 
                     // The start is awaited without blocking the UI thread. Handlers are registered
                     // only after it starts, and the call is invoked only after they are registered,
@@ -230,11 +230,11 @@ namespace GaldeRix.Views.VEL
                     if (AbortedCall)
                         return;
 
-                    ChatHubProxy.On<string>("confirmCall", ConfirmCall);
-                    ChatHubProxy.On<string>("declineCall", DeclineCall);
-                    ChatHubProxy.On<string>("connectionFailure", ConnectionFailure);
+                    CallHubProxy.On<string>("confirmCall", ConfirmCall);
+                    CallHubProxy.On<string>("declineCall", DeclineCall);
+                    CallHubProxy.On<string>("connectionFailure", ConnectionFailure);
 
-                    await ChatHubProxy.Invoke("CallVet",
+                    await CallHubProxy.Invoke("CallVet",
                                 CurrentVetId.ToString(),
                                 webRTCSessionData.SessionId,
                                 webRTCSessionData.Token,
@@ -314,14 +314,14 @@ namespace GaldeRix.Views.VEL
             {
                 // The proxy can be null if the abort happens before EstablishConnection has
                 // created it.
-                if (ChatHubProxy == null)
-                    ChatHubProxy = HubConnection.CreateHubProxy("VeterinarioHub");
+                if (CallHubProxy == null)
+                    CallHubProxy = HubConnection.CreateHubProxy("VeterinarioHub");
 
                 // Tells the hub to cancel the call to the vet currently being tried, then closes
                 // the connection.
                 try
                 {
-                    await ChatHubProxy.Invoke("AbortCall", CurrentVetId.ToString());
+                    await CallHubProxy.Invoke("AbortCall", CurrentVetId.ToString());
                 }
                 catch (Exception)
                 {
