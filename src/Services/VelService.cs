@@ -21,7 +21,7 @@ namespace GaldeRix.Services
             try
             {
                 var httpClient = GetHttpClient();
-                var url = string.Format(Constants.VetCallsUrl + "/wsservicios.aspx?funcion=listadoespecialidades");
+                var url = Constants.VetCallsUrl + "/wsservicios.aspx?funcion=listadoespecialidades";
 
                 //Create the request
                 using var httpResponseMessage = await httpClient.GetAsync(url);
@@ -240,8 +240,8 @@ namespace GaldeRix.Services
                     .Replace("{idmascota}", petId.ToString())
                     .Replace("{nombremasc}", Uri.EscapeDataString(name))
                     .Replace("{raza}", Uri.EscapeDataString(breed))
-                    .Replace("{generomasc}", ((int)gender).ToString())
-                    .Replace("{idtipomascota}", ((int)type).ToString())
+                    .Replace("{generomasc}", gender.ToString())
+                    .Replace("{idtipomascota}", type.ToString())
                     .Replace("{fechanacmasc}", birthDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
 
                 //Create the request
@@ -313,8 +313,8 @@ namespace GaldeRix.Services
                     .Replace("{idcliente}", userId.ToString())
                     .Replace("{nombremasc}", Uri.EscapeDataString(name))
                     .Replace("{raza}", Uri.EscapeDataString(breed))
-                    .Replace("{generomasc}", ((int)gender).ToString())
-                    .Replace("{idtipomascota}", ((int)type).ToString())
+                    .Replace("{generomasc}", gender.ToString())
+                    .Replace("{idtipomascota}", type.ToString())
                     .Replace("{fechanacmasc}", birthDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
 
                 //Create the request

@@ -38,9 +38,7 @@ namespace GaldeRix.Common.Helpers
             if (identifier.Length < 8)
                 return false;
 
-            int iValue = 0;
-
-            if (!Int32.TryParse(identifier, out iValue))
+            if (!Int32.TryParse(identifier, out _))
                 return false;
 
             return true;

@@ -46,7 +46,7 @@ namespace GaldeRix.Views.Bienestar
             DoctorIds = new List<long>();
             // Each instance of this page has its own timer.
             Timer = new System.Timers.Timer();
-            Timer.Elapsed += new System.Timers.ElapsedEventHandler(Timer_Elapsed);
+            Timer.Elapsed += Timer_Elapsed;
             // Interval is in milliseconds: 15000 gives a doctor 15 seconds to answer before the
             // next doctor is tried.
             Timer.Interval = 15000;
