@@ -9,7 +9,7 @@ using Xunit;
 namespace GaldeRix.Tests
 {
     /// <summary>
-    /// Jobs 8-10: calling a doctor, a vet and a wellness professional, through the app as typed.
+    /// Calling a doctor, a vet and a wellness professional, through the app as typed.
     /// </summary>
     [Collection("app")]
     public class CallFlowTests

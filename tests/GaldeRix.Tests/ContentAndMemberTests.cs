@@ -3,7 +3,7 @@ using Xunit;
 
 namespace GaldeRix.Tests
 {
-    /// <summary>Jobs 5 (services 1-3), 6 (catalogs) and 11 (pets, family, credential).</summary>
+    /// <summary>Services 1-3, catalogs, and the member's pets, family and credential.</summary>
     [Collection("app")]
     public class ContentAndMemberTests
     {

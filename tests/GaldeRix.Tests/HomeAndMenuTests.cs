@@ -20,7 +20,7 @@ namespace GaldeRix.Tests
             return s.Do("tap btnLogin");
         }
 
-        // Job 3: a tile per allowed service (a full member against a few-services one), a tile opens
+        // A tile per allowed service (a full member against a few-services one), a tile opens
         // its service, the bell opens the notifications, medical assistance dials once confirmed.
         [Fact]
         public void HomeShowsTheAllowedServicesAndItsActions()
@@ -53,7 +53,7 @@ namespace GaldeRix.Tests
             return names;
         }
 
-        // Job 4: each menu entry opens its screen; a service the plan loses during the session (the
+        // Each menu entry opens its screen; a service the plan loses during the session (the
         // server restarted without it, the login refreshed on saving member data) opens
         // ActionNotAllowedModal from the menu built at login; log out asks first. Runs on a server of
         // its own, so the shared one keeps its data.

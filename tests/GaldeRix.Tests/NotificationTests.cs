@@ -13,7 +13,7 @@ namespace GaldeRix.Tests
             this.app = app;
         }
 
-        // Job 7: the member's notifications, newest first and unread marked; reading one marks it
+        // The member's notifications, newest first and unread marked; reading one marks it
         // read; deleting it removes it; a tapped notification opens it, logged in (closing goes
         // Home) and logged out (closing goes to Login).
         [Fact]

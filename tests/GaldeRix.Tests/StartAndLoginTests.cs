@@ -12,7 +12,7 @@ namespace GaldeRix.Tests
             this.app = app;
         }
 
-        // Job 1: logged out → Login; call centre 3 without accepted terms → general terms, also on
+        // Logged out → Login; call centre 3 without accepted terms → general terms, also on
         // the next start; accepting saves on the server and leads on; logged in → Home.
         [Fact]
         public void StartLeadsToLoginTermsOrHome()
@@ -31,7 +31,7 @@ namespace GaldeRix.Tests
             Assert.Contains("tile: logo_doctorenvivo.png", home);
         }
 
-        // Job 2: the store's newer version offers an update; the version is shown; empty fields and
+        // The store's newer version offers an update; the version is shown; empty fields and
         // an unknown member are refused; logging in registers for pushes; a push kept unread raises
         // an alert on Home at the next login.
         [Fact]
